@@ -1,0 +1,12 @@
+namespace Shared.Ui.Enums;
+
+/// <summary>
+/// OK is zero, matching the default button in IMessageDialogService.Show.
+/// </summary>
+public enum MessageDialogButton
+{
+    OK,
+    OKCancel,
+    YesNo,
+    YesNoCancel
+}

@@ -1,0 +1,29 @@
+using Shared.Data.Entities;
+using Shared.Client.Wpf.ViewModels;
+
+namespace Shared.Client.Wpf.TerminalDialogs {
+    /// <summary>
+    /// Lógica de interacción para DocumentRFSearchDialog.xaml
+    /// </summary>
+    public partial class DocumentRFSearchDialog {
+        public Document Result;
+
+        /// <summary>
+        /// With no supplier, the search view model receives null.
+        /// </summary>
+        public DocumentRFSearchDialog(Supplier supplier = null) {
+            InitializeComponent();
+
+            var viewModel = new DocumentRFSearchViewModel(supplier);
+            DataContext = viewModel;
+            viewModel.RequestClose += ViewModel_RequestClose;
+        }
+
+        private void ViewModel_RequestClose(bool hasResult, Document result) {
+            this.Result = result;
+            // The result is stored before DialogResult is set, because setting it closes the
+            // window and the caller reads Result right after.
+            base.DialogResult = hasResult;
+        }
+    }
+}
