@@ -1,0 +1,5 @@
+namespace Shared.Data.Entities;
+public class BOMLine : BaseDbEntity
+{
+    public Product? Product { get; set; }
+}

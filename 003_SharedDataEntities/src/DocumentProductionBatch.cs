@@ -1,0 +1,6 @@
+namespace Shared.Data.Entities;
+public class DocumentProductionBatch : BaseDbEntity
+{
+    public ProductionBatch ProductionBatch { get; set; }
+    public decimal Quantity { get; set; }
+}

@@ -1,0 +1,5 @@
+namespace Shared.Data.Entities;
+public class HandlingUnit : BaseDbEntity
+{
+    public string? HandlingUnitIdentifier { get; set; }
+}

@@ -1,0 +1,15 @@
+namespace Shared.Data.Entities;
+public class ProductionRun : BaseDbEntity
+{
+    public DateTime Date { get; set; }
+    public DateTime StartDateTime { get; set; }
+    public EggGrader? EggGrader { get; set; }
+    public Location? PackingCenterLocation { get; set; }
+    public ProductionRunStatus? ProductionRunStatus { get; set; }
+    public Guid? OriginLocationId { get; set; }
+    public Location? OriginLocation { get; set; }
+    public Location? DestinationLocation { get; set; }
+    public List<ProductionRunSupply> ProductionRunSupplies { get; set; } = [];
+    public List<ProductionBatch> ProductionBatches { get; set; } = [];
+    public List<ProductionRunProduct> ProductionRunProducts { get; set; } = [];
+}

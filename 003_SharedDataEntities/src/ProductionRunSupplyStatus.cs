@@ -1,0 +1,5 @@
+namespace Shared.Data.Entities;
+public class ProductionRunSupplyStatus : BaseDbEntity
+{
+    public string Code { get; set; } = "";
+}

@@ -1,0 +1,4 @@
+namespace Shared.Data.Entities;
+public class ReportFile : BaseDbEntity
+{
+}

@@ -1,0 +1,2 @@
+namespace Shared.Data.Exceptions;
+public class ProductionRunNotFoundException() : Exception("Produção não encontrada");

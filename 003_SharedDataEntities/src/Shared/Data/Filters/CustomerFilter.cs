@@ -1,0 +1,4 @@
+namespace Shared.Data.Filters;
+public class CustomerFilter
+{
+}
