@@ -8,6 +8,6 @@ namespace Shared.Interfaces
     /// </summary>
     public interface IActivityStatusService
     {
-        Task<List<ActivityStatus>> GetAllAsync(string[] includes = null, bool includeDeleted = false);
+        Task<List<ActivityStatus>> GetAllAsync(string[]? includes = null, bool includeDeleted = false);
     }
 }

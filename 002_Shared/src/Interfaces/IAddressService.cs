@@ -9,6 +9,6 @@ namespace Shared.Interfaces
     /// </summary>
     public interface IAddressService
     {
-        Task<List<Address>> GetAllAsync(string[] includes = null, bool includeDeleted = false);
+        Task<List<Address>> GetAllAsync(string[]? includes = null, bool includeDeleted = false);
     }
 }

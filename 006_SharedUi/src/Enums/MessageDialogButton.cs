@@ -6,6 +6,7 @@ namespace Shared.Ui.Enums;
 public enum MessageDialogButton
 {
     OK,
+    Ok = OK,
     OKCancel,
     YesNo,
     YesNoCancel

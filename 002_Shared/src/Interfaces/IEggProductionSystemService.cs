@@ -1,0 +1,5 @@
+using Shared.Data.Entities;
+
+namespace Shared.Interfaces;
+
+public interface IEggProductionSystemService : ILookupService<EggProductionSystem>;

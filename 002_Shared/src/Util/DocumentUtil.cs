@@ -1,0 +1,35 @@
+namespace Shared.Util;
+
+/// <summary>
+/// EF include paths of the document screens; a dotted path also loads every step before its last.
+/// </summary>
+public static class DocumentUtil
+{
+    public static readonly string[] DocumentEXIncludes =
+    [
+        "DocumentLines.Product.ProductType",
+        "Customer",
+        "DocumentStatus",
+    ];
+
+    public static readonly string[] DocumentLPIncludes =
+    [
+        "DocumentLines.Product.ProductEggSizeMappings.EggSize",
+        "DocumentLines.BOM",
+        "DocumentLines.DocumentLineAllocations.EggSize",
+        "DocumentLines.DocumentLineAllocations.Lot",
+        "DocumentLines.DocumentLineAllocations.ProductPackaging",
+        "DocumentLines.DocumentLineAllocations.Product",
+    ];
+
+    /// <summary>
+    /// Its one caller loads the batch document, an LP document.
+    /// </summary>
+    public static readonly string[] DocumentOPIncludes = DocumentLPIncludes;
+
+    public static readonly string[] DocumentRFIncludes =
+    [
+        "DocumentStatus",
+        "DocumentLines.Product",
+    ];
+}
