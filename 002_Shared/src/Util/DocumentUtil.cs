@@ -9,6 +9,7 @@ public static class DocumentUtil
     [
         "DocumentLines.Product.ProductType",
         "Customer",
+        "DeliveryCustomerAddress",
         "DocumentStatus",
     ];
 

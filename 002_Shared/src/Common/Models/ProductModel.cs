@@ -4,6 +4,8 @@ namespace Shared.Common.Models;
 
 public class ProductModel(Product entity) : EntityModel<Product>(entity)
 {
+    public string Name => Entity.Name;
+
     /// <summary>
     /// The base unit.
     /// </summary>

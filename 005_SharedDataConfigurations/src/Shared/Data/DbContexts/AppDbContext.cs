@@ -72,7 +72,8 @@ public class AppDbContext(DbContextOptions<AppDbContext> options) : DbContext(op
             new DocumentType { Id = DocumentType.EXId, Code = "EX", Description = "Expedição" },
             new DocumentType { Id = DocumentType.RFId, Code = "RF", Description = "Receção de fornecedor" },
             new DocumentType { Id = Id(1, 5), Code = "RM", Description = "Guia de remessa" },
-            new DocumentType { Id = Id(1, 6), Code = "MS", Description = "Movimento de stock" });
+            new DocumentType { Id = Id(1, 6), Code = "MS", Description = "Movimento de stock" },
+            new DocumentType { Id = Id(1, 7), Code = "EC", Description = "Encomenda de cliente" });
         // Rows 1 to 4 carry OpenId, ClosedId, FinishedId and ConfirmedId.
         modelBuilder.Entity<DocumentStatus>().HasData(Rows(2, c => new DocumentStatus { Code = c }, "open", "closed", "finished", "confirmed", "in_progress"));
         modelBuilder.Entity<LotType>().HasData(new LotType { Id = LotType.FinishedProductId });
