@@ -1,0 +1,5 @@
+namespace Shared.DB.Interfaces;
+
+public interface IVersionInfoRepository
+{
+}
