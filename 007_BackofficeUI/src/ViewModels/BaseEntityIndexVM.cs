@@ -6,6 +6,7 @@ using Shared.DI.Infrastructure;
 using Shared.ImportExport.Services;
 using Shared.Ui.Enums;
 using Shared.Ui.Interfaces;
+using System.IO;
 
 namespace Backoffice.UI.ViewModels;
 

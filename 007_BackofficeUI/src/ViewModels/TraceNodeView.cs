@@ -1,4 +1,5 @@
 using System;
+using Backoffice.UI.Enums;
 using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
 

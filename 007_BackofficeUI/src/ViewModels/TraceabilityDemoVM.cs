@@ -224,7 +224,7 @@ public sealed class TraceabilityDemoVM : ObservableObject
         // Any load still running is canceled before a new token source replaces it, so only the
         // latest selection's load should fill the lists.
         Cancel();
-        _cts = new CancellationTokenSource();
+        var cts = _cts = new CancellationTokenSource();
 
         IsBusy = true;
         BusyText = "Building trace graph…";
@@ -269,10 +269,14 @@ public sealed class TraceabilityDemoVM : ObservableObject
         }
         finally
         {
-            IsBusy = false;
-            Progress = 0;
-            _cts?.Dispose();
-            _cts = null;
+            // Only the newest run releases the busy state and the token source field.
+            if (_cts == cts)
+            {
+                IsBusy = false;
+                Progress = 0;
+                _cts = null;
+            }
+            cts.Dispose();
         }
     }
 

@@ -43,6 +43,9 @@ namespace Backoffice.UI.ViewModels {
         public DateTime? LayDate => Lot?.LayDate;
         public DateTime? ProductionDate => Lot?.ProductionDate;
         public DateTime? BestBeforeDate => Lot?.BestBeforeDate;
+        public bool HasLayDate => LayDate != null;
+        public bool HasProductionDate => ProductionDate != null;
+        public bool HasBestBeforeDate => BestBeforeDate != null;
         /// <summary>
         /// Always false when Lot is null, so the parameter block is hidden for traces without a
         /// lot.

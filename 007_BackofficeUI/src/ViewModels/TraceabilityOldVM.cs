@@ -2,14 +2,12 @@ using Backoffice.UI.Enums;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Data.Entities.Enums;
-using Reporting.UI.ViewModels;
 using Shared.Client.Wpf.BackofficeWindows;
 using Shared.Data.Entities;
 using Shared.Data.Filters;
 using Shared.Data.Models;
 using Shared.Interfaces;
 using Shared.Ui.Interfaces;
-using Shared.Ui.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -251,7 +249,7 @@ namespace Backoffice.UI.ViewModels
             await RefreshLotsDebounced();
         }
 
-        async partial void OnLotCodeChanged(string oldValue, string newValue)
+        async partial void OnLotCodeChanged(string? oldValue, string newValue)
         {
             await RefreshLotsDebounced();
         }

@@ -60,7 +60,7 @@ namespace Backoffice.UI.ViewModels
             // atualiza o resumo quando a coleção troca (após refresh)
             Items.CollectionChanged += Items_CollectionChanged;
 
-            // Qualquer mudança em filtros gera no máx. 1 reload a cada ~200 ms com a última mudança
+            // Qualquer mudança em filtros gera 1 reload ~200 ms após a última mudança
             _refreshLotsDebounced = ThrottleDebounce.Debouncer.Debounce(RefreshLots, TimeSpan.FromMilliseconds(200));
 
             // Not awaited. With an empty TradeLotCode this only clears Items, and RefreshLots
@@ -112,7 +112,7 @@ namespace Backoffice.UI.ViewModels
             await RefreshLotsDebounced();
         }
 
-        async partial void OnTradeLotCodeChanged(string oldValue, string newValue)
+        async partial void OnTradeLotCodeChanged(string? oldValue, string newValue)
         {
             OnPropertyChanged(nameof(ScopeSummary));
             await RefreshLotsDebounced();
@@ -270,7 +270,7 @@ namespace Backoffice.UI.ViewModels
             {
                 // Any failure other than cancellation during loading ends up here, so a refresh
                 // never throws to its caller.
-                _messageDialogManager.ShowError("Erro ao atualizar", ex.Message);
+                _messageDialogManager.ShowError(ex.Message, "Erro ao atualizar");
             }
         }
 
@@ -319,7 +319,7 @@ namespace Backoffice.UI.ViewModels
                 DestinationLocation = movement.ToLocation
             };
 
-            // Verifica se é uma entrada de produção (PR) - ou seja, vem de uma localização virtual
+            // Verifica se é uma entrada de produção (LP) - ou seja, vem de uma localização virtual
             if (movement.Document.DocumentTypeId == DocumentType.LPId && !(movement.Location.IsVirtual))
             {
                 var inventoryFilter = new InventoryFilter
@@ -418,7 +418,7 @@ namespace Backoffice.UI.ViewModels
                         var stockMoveFilter = new InventoryFilter
                         {
                             LotCode = lote.Code,
-                            ProductId = lote.ProductId.Value,
+                            ProductId = lote.ProductId,
                             IncludeVirtual = true // Para incluir movimentos virtuais da produção
                         };
                         var stockMovements = await _inventoryService.GetStockHistoryAsync(stockMoveFilter)
@@ -489,7 +489,7 @@ namespace Backoffice.UI.ViewModels
                         var stockMoveFilter = new InventoryFilter
                         {
                             LotCode = lote.Code,
-                            ProductId = lote.ProductId.Value,
+                            ProductId = lote.ProductId,
                             IncludeVirtual = true // Para incluir movimentos virtuais da produção
                         };
                         var stockMovements = await _inventoryService.GetStockHistoryAsync(stockMoveFilter)
@@ -569,7 +569,7 @@ namespace Backoffice.UI.ViewModels
             }
 
 
-            // Verifica se é uma saída de produção (PR) - ou seja, o produto está indo para o virtual
+            // Verifica se é uma saída de produção (LP) - ou seja, o produto está indo para o virtual
             if (movement.Document.DocumentTypeId == DocumentType.LPId && movement.ToLocation?.IsVirtual == true)
             {
                 // Busca os movimentos do mesmo documento de produção

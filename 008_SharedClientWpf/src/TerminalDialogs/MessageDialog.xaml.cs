@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Shared.Client.ViewModels;
-using Shared.Client.Wpf.TouchKeyboard;
 using Shared.Ui.Enums;
 using Shared.Wpf;
 using Shared.Wpf.Components;

@@ -9,8 +9,6 @@ using Shared.Ui.Enums;
 using Shared.Ui.Interfaces;
 using Shared.Util;
 using Shared.Wpf.Components;
-using Shared.Wpf.Converters;
-using Shared.Wpf.Models;
 using System;
 using System.ComponentModel;
 using System.Runtime.InteropServices;

@@ -8,7 +8,6 @@ using Shared.Ui.Enums;
 using Shared.Ui.Interfaces;
 using Shared.Util;
 using Shared.Wpf.Components;
-using Shared.Wpf.Services;
 using System;
 using System.CodeDom.Compiler;
 using System.ComponentModel;

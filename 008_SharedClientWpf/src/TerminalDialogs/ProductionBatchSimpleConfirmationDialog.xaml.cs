@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Data.Entities.Models;
-using Shared.Client.Wpf.Models;
 using Shared.Common.Models;
 using Shared.Data.Entities;
 using Shared.Data.Enums;

@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using Shared.Client.Wpf.Converters;
 using Shared.Data.Entities;
 using Shared.DI.Infrastructure;
 using Shared.Events;
@@ -64,7 +63,7 @@ namespace Shared.Client.Wpf.TerminalDialogs
 
             // The thirty-second wait counts from construction, not from the first successful load.
             _ = StartForceCloseDelayAsync();
-            _ = InitializeAsync();
+            Loaded += async (_, _) => await InitializeAsync();
         }
 
         private async Task InitializeAsync()

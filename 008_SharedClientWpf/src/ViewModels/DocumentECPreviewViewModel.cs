@@ -9,7 +9,6 @@ using Shared.Events.Interfaces;
 using Shared.Interfaces;
 using Shared.Ui.Enums;
 using Shared.Ui.Interfaces;
-using Shared.Ui.Wpf.Util;
 using Shared.Util;
 using System;
 using System.Linq;

@@ -716,8 +716,8 @@ public partial class ProductionConfirmationViewModel : ViewModelBase
             SizesCode = Util.ProductUtil.GetEggSizeCode(productionRunProduct.Product),
             SizesDescription = Util.ProductUtil.GetEggSizeDescription(productionRunProduct.Product),
 
-            PackingDate = DateTime.Today,
-            BestBeforeDate = DateTime.Today,
+            PackingDate = productionBatch.ProductionDate.Date,
+            BestBeforeDate = productionBatch.BestBeforeDate!.Value.Date,
 
             LotCode = productionBatch.BatchCode,
             TradeLotCode = productionBatch.TradeLotCode,

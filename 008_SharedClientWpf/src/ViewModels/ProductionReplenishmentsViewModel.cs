@@ -1,4 +1,3 @@
-using BusyIndicator.Extensions;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Data.Entities;
@@ -8,7 +7,6 @@ using Shared.Client.Interfaces;
 using Shared.Client.Managers;
 using Shared.Client.Services;
 using Shared.Client.ViewModels;
-using Shared.Client.Wpf.Controls;
 using Shared.Client.Wpf.TerminalDialogs;
 using Shared.Common.Models;
 using Shared.Common.Services;
@@ -16,7 +14,6 @@ using Shared.Data.Entities;
 using Shared.Data.Exceptions;
 using Shared.Data.Filters;
 using Shared.Data.Models;
-using Shared.Data.Validation;
 using Shared.Events;
 using Shared.Events.Interfaces;
 using Shared.Interfaces;
@@ -37,7 +34,7 @@ namespace Shared.Client.Wpf.ViewModels
   /// products the run needs and counts their states. Stock moves into or out of the line through
   /// dialogs or scanned handling-unit labels.
   /// </summary>
-  public class ProductionReplenishmentsViewModel : ViewModelBase, ITextInputHandler
+  public partial class ProductionReplenishmentsViewModel : ViewModelBase, ITextInputHandler
   {
 
     //Production Run
@@ -708,7 +705,7 @@ namespace Shared.Client.Wpf.ViewModels
 
         // Raw eggs must match an active production batch of the same production system. Their
         // lot's laying date must not be earlier than that batch's laying date.
-        var productionBatchForStock = currentProductionBatches.FirstOrDefault(pb => pb.EggProductionSystem == product.EggProductionSystem);
+        var productionBatchForStock = currentProductionBatches.FirstOrDefault(pb => pb.EggProductionSystem?.Id == product.EggProductionSystemId);
 
         if (productionBatchForStock == null)
         {

@@ -191,7 +191,7 @@ public partial class ProductionRunViewModel : ViewModelBase, ITextInputHandler
 
     protected async Task<long> GetNextSequenceNumber(DateTime productionDate)
     {
-        return await _sequenceCounterService.AllocateNextLotNumberAsync(productionDate);
+        return await _sequenceCounterService.GetNextSequenceNumberAsync(_terminalSeries?.Id, EggGrader?.PackingCenterLocation?.Id, productionDate);
     }
 
     protected string GenerateProductionLotCode(DateTime productionDate, Location packingCenterLocation, int sequence)

@@ -1,37 +1,22 @@
-using System.IO.Ports;
 using System.Printing;
 using System.Windows;
 using System.Windows.Documents;
 using CloneExtensions;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Extensions.Logging;
-using Notification.Wpf;
-using Reporting.Base;
-using Reporting.BerryOption;
-using Shared.Client.Extensions;
 using Shared.Client.Services;
 using Shared.Client.ViewModels;
 using Shared.Client.Wpf.Services;
 using Shared.Client.Wpf.TerminalDialogs;
-using Shared.Client.Wpf.Util;
 using Shared.Common.Dtos;
-using Shared.Common.DtosRequest;
-using Shared.Common.DtosResults;
 using Shared.Common.Models;
-using Shared.Common.StateMachine;
-using Shared.Common.StateMachine.Interfaces;
 using Shared.Data.Entities;
-using Shared.Data.EntitiesLookups;
 using Shared.Data.Enums;
-using Shared.Services.Interfaces;
 using Shared.Ui;
 using Shared.Ui.Enums;
 using Shared.Ui.Interfaces;
 using Shared.Util;
-using Shared.Wpf.Converters;
-using Shared.Wpf.Extensions;
 using Shared.Wpf.Interfaces;
-using Shared.Wpf.Util;
 using Type = System.Type;
 
 namespace Shared.Client.Wpf.ViewModels;
@@ -201,7 +186,7 @@ public partial class ProductionRunViewModel : ViewModelBase, ITextInputHandler
             AdjustOtherProductionsLanes(newProductionRunProductModel);
         }
         
-        await SaveAsync(showSuccessNotification: false);
+        await SaveAsync(false);
     }
     
     [RelayCommand(CanExecute = nameof(CanPrintPackagingLabel))]
@@ -326,9 +311,9 @@ public partial class ProductionRunViewModel : ViewModelBase, ITextInputHandler
             // Active supplies are pulled back into the current queue before the production systems
             // are read. Otherwise an active supply left flagged as next would be counted as next
             // rather than current.
-            foreach (var productionRunSupplyModel in ProductionRunModel.ProductionRunSupplies)
-                if (productionRunSupplyModel.ProductionRunSupplyStatus.Code == "active")
-                    productionRunSupplyModel.IsNext = false;
+            foreach (var supplyModel in ProductionRunModel.ProductionRunSupplies)
+                if (supplyModel.ProductionRunSupplyStatus.Code == "active")
+                    supplyModel.IsNext = false;
 
             var eggProductionSystem = GetEggProductionSystem();
             var nextEggProductionSystem = GetEggProductionSystem(isNext: true);
@@ -395,7 +380,7 @@ public partial class ProductionRunViewModel : ViewModelBase, ITextInputHandler
 
             // For the first current supply, the open batch takes its production system, producer,
             // lay date and a fresh trade lot code. The code depends on the run date and whether
-            // the producer type is cage. Best-before is the lay date plus 28 days, so a lay date
+            // the producer type is free range. Best-before is the lay date plus 28 days, so a lay date
             // of the 1st gives the 29th.
             if (eggProductionSystem == null &&
                 ProductionRunModel.CurrentProductionBatch != null)
@@ -403,7 +388,7 @@ public partial class ProductionRunViewModel : ViewModelBase, ITextInputHandler
                 ProductionRunModel.CurrentProductionBatch.TradeLotCode =
                     TradeLotUtil.GenerateTradeLotCode(
                         ProductionRunModel.Date,
-                        productionRunSupplyModel.EggProducerTypeCode == EggProducerTypeCode.Cage
+                        productionRunSupplyModel.EggProducerTypeCode == EggProducerTypeCode.FreeRange
                     );
                 
                 ProductionRunModel.CurrentProductionBatch.EggProductionSystem = productionRunSupplyModel.EggProductionSystem;
@@ -414,7 +399,7 @@ public partial class ProductionRunViewModel : ViewModelBase, ITextInputHandler
             
             ProductionRunSuppliesView?.Refresh();
             
-            await SaveAsync(showSuccessNotification: false);
+            await SaveAsync(false);
             await RefreshReplenishmentsDebounced();
         }
         catch (Exception ex)
@@ -440,7 +425,7 @@ public partial class ProductionRunViewModel : ViewModelBase, ITextInputHandler
             ProductionRunModel!.CurrentProductionBatch.TradeLotCode = String.Empty;
         }
 
-        await SaveAsync(showSuccessNotification: false);
+        await SaveAsync(false);
         await RefreshReplenishmentsDebounced();
     }
     
@@ -504,7 +489,7 @@ public partial class ProductionRunViewModel : ViewModelBase, ITextInputHandler
         
         // Sort orders are renumbered and two neighbours swapped in memory only; nothing is kept
         // unless this save completes.
-        await SaveAsync(showSuccessNotification: false);
+        await SaveAsync(false);
     }
     
     private bool CanMoveUpSupply()
@@ -570,7 +555,7 @@ public partial class ProductionRunViewModel : ViewModelBase, ITextInputHandler
         
         ProductionRunSuppliesView?.Refresh();
         
-        await SaveAsync(showSuccessNotification: false);
+        await SaveAsync(false);
     }
     
     private bool CanMoveDownSupply()
@@ -599,7 +584,7 @@ public partial class ProductionRunViewModel : ViewModelBase, ITextInputHandler
         using var _ = SuppressExternalRefresh();
         try
         {
-            await ExecuteExclusiveAsync((ct) => StartNewProductionBatchAsync());
+            await ExecuteExclusiveAsync(ActivateNextSupplyAsync);
         }
         catch (Exception ex)
         {
@@ -618,18 +603,13 @@ public partial class ProductionRunViewModel : ViewModelBase, ITextInputHandler
     
     private async Task StartNewProductionBatchAsync()
     {
-        // With no batch, or one with no products yet, the run state is set to busy and production
-        // starts. Otherwise the existing batch is only reloaded.
-        if (ProductionRunModel?.CurrentProductionBatch == null ||
-            ProductionRunModel.CurrentProductionBatch.ProductionBatchProducts.Count == 0)
+        // With no batch, or one that products already ran in, the batch is closed and a new one
+        // opened. A batch with no products yet is kept for the new supply.
+        var currentBatchId = ProductionRunModel.CurrentProductionBatch?.Id;
+        if (ProductionRunModel.CurrentProductionBatch == null ||
+            ProductionRunModel.ProductionRunProducts.Any(prp => prp.ProductionRunProductBatches.Any(b => b.ProductionBatch.Id == currentBatchId)))
         {
-            await SaveProductionRunStateAsync(LookupConstants.ProductionRunStates.Busy);
-            ProductionRunModel!.LoadProductionBatch();
-            StartFirstProduction();
-        }
-        else
-        {
-            ProductionRunModel!.LoadProductionBatch();   
+            await CompleteCurrentBatchAndCreateNewAsync();
         }
 
         var productionRunSupplyModel = GetFirstWaitingSupply();
@@ -637,22 +617,17 @@ public partial class ProductionRunViewModel : ViewModelBase, ITextInputHandler
         if (productionRunSupplyModel == null)
             return;
 
-        // The first waiting supply becomes active. Its trade lot, production system, producer and
-        // lay date then replace those of the current batch, with best-before again set to lay date
-        // plus 28 days.
-        productionRunSupplyModel.ProductionRunSupplyStatus = _productionRunSupplyStatuses
-            .First(s => s.Code == LookupConstants.ProductionRunSupplyStatuses.Active);
-        
-        var brokenEggSettings = await LoadBrokenEggSettingsForSupplyAsync(productionRunSupplyModel);
-
-        ProductionRunModel.CurrentProductionBatch!.TradeLotCode = productionRunSupplyModel.TradeLotCode;
+        // The first waiting supply's production system, producer and lay date replace those of the
+        // current batch, with a fresh trade lot code and best-before again set to lay date plus 28
+        // days. The caller activates the supply.
+        ProductionRunModel.CurrentProductionBatch!.TradeLotCode = TradeLotUtil.GenerateTradeLotCode(
+            ProductionRunModel.Date, productionRunSupplyModel.EggProducerTypeCode == EggProducerTypeCode.FreeRange);
         ProductionRunModel.CurrentProductionBatch.EggProductionSystem = productionRunSupplyModel.EggProductionSystem;
         ProductionRunModel.CurrentProductionBatch.EggProducerCode = productionRunSupplyModel.EggProducerCode;
         ProductionRunModel.CurrentProductionBatch.LayDate = productionRunSupplyModel.LayDate;
         ProductionRunModel.CurrentProductionBatch.BestBeforeDate = ProductionRunModel.CurrentProductionBatch.LayDate.Value.AddDays(28);
-        ProductionRunModel.CurrentProductionBatch.BrokenEggSettings = brokenEggSettings;
 
-        await SaveAsync(showSuccessNotification: false);
+        await SaveAsync(false);
     }
 
     #endregion

@@ -11,9 +11,7 @@ using Shared.Data.Entities;
 using Shared.Data.Filters;
 using Shared.Data.Models;
 using Shared.Interfaces;
-using Shared.Interfaces.Services;
 using Shared.Services;
-using Shared.Services.Interfaces;
 using Shared.Ui.Enums;
 using Shared.Ui.Interfaces;
 using Shared.Wpf.Interfaces;
@@ -178,7 +176,7 @@ public partial class ProductionRunViewModel : ViewModelBase, ITextInputHandler
                 // counterpart is the current location. Lines with no such movement are skipped
                 // without a message.
                 var lastAddFromLocation = stockHistory
-                    .LastOrDefault(m => m.Location.Id != existingStockLevel.Location.Id && m.CounterpartLocation.Id == existingStockLevel.Location.Id && m.Direction == StockMovementDirection.In);
+                    .LastOrDefault(m => m.Location.Id != existingStockLevel.Location.Id && m.CounterpartLocation?.Id == existingStockLevel.Location.Id && m.Direction == StockMovementDirection.In);
                 if (lastAddFromLocation != null)
                 {
                     var document = await _stockMovementHelperService.CreateMSDocumentAsync(_terminalSeries, existingStockLevel, lastAddFromLocation.Location);
@@ -546,7 +544,7 @@ public partial class ProductionRunViewModel : ViewModelBase, ITextInputHandler
 
             // The lay-date check uses the active batch with the same egg production system as the
             // product.
-            var currentProductionBatchForProduct = currentProductionBatches.FirstOrDefault(pb => pb.EggProductionSystem == product.EggProductionSystem);
+            var currentProductionBatchForProduct = currentProductionBatches.FirstOrDefault(pb => pb.EggProductionSystem?.Id == product.EggProductionSystemId);
             if (currentProductionBatchForProduct == null)
             {
                 _toastManager.ShowError("Não existe lote de produção ativo deste Modo de Produção", "Erro", "WindowArea");

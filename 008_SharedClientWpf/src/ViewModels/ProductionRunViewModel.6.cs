@@ -2,25 +2,17 @@ using CommunityToolkit.Mvvm.Input;
 using Data.Entities;
 using Data.Entities.Enums;
 using Shared.Client.ViewModels;
-using Shared.Client.Wpf.MessageBoxes;
 using Shared.Client.Wpf.TerminalDialogs;
-using Shared.Client.Wpf.Views.DocumentViews.WarehouseLoadingNotes;
 using Shared.Common.Models;
 using Shared.Data.Entities;
-using Shared.Data.Entities.DynamicFilter;
 using Shared.Data.Exceptions;
 using Shared.Data.Models;
-using Shared.Dependency;
 using Shared.Events;
 using Shared.Interfaces;
-using Shared.Interfaces.Results;
 using Shared.Ui.Enums;
 using Shared.Ui.Interfaces;
 using Shared.Util;
-using Shared.View.Util;
-using Shared.Wpf.Events;
 using Shared.Wpf.Interfaces;
-using Shared.Wpf.Messages;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
@@ -35,8 +27,7 @@ namespace Shared.Client.Wpf.ViewModels
 {
 	public partial class ProductionRunViewModel : ViewModelBase, ITextInputHandler
 	{
-		[RelayCommand]
-		private async Task Stop(CancellationToken ct)
+		private async Task ActivateNextSupplyAsync(CancellationToken ct)
 		{
 			// Nothing to activate means nothing is stopped; the current supplies stay active.
 			ProductionRunSupplyModel? nextWaitingSupply = GetFirstWaitingSupply();
@@ -184,7 +175,7 @@ namespace Shared.Client.Wpf.ViewModels
 			await RefreshReplenishmentsDebounced();
 		}
 		
-		public async Task LoadData()
+		private async Task RefreshProductionRunAsync(string reason)
 		{
 			if (ProductionRunModel.Id is null)
 				return;

@@ -5,7 +5,6 @@ using Shared.Common.Models;
 using Shared.Data.Entities;
 using Shared.Data.Enums;
 using Shared.Interfaces;
-using Shared.Reporting;
 using Shared.Services;
 using Shared.Util;
 using Shared.Wpf;

@@ -22,8 +22,6 @@ using System.Reactive.Disposables;
 using Shared.Events;
 using Shared.Services;
 using Shared.Ui.Enums;
-using Shared.Client.Wpf.Windows.Selection;
-using Shared.Client.Wpf.Windows;
 using System.Linq;
 using EggProductionSystem = Shared.Data.Entities.EggProductionSystem;
 using Shared.Events.Interfaces;
@@ -74,7 +72,7 @@ public partial class ProductionRunViewModel : ViewModelBase, ITextInputHandler
 
     private readonly IProductionStateService _productionStateService;
 
-    private readonly ISequenceCounterService _sequenceCounterService;
+    private readonly ILotSequenceCounterService _sequenceCounterService;
 
     private readonly ISeriesService _seriesService;
 
@@ -198,6 +196,22 @@ public partial class ProductionRunViewModel : ViewModelBase, ITextInputHandler
     [ObservableProperty]
     private HashSet<Guid> productionRunProductsWithReplenishments = new();
 
+    /// <summary>
+    /// Runs only when a new set is assigned to the property. Adding to or clearing the current
+    /// set in place does not refresh the products' HasReplenishments flags. Products without an
+    /// Id keep whatever flag they already had.
+    /// </summary>
+    partial void OnProductionRunProductsWithReplenishmentsChanged(HashSet<Guid>? oldValue, HashSet<Guid> newValue)
+    {
+        foreach(var product in this.ProductionRunModel.ProductionRunProducts)
+        {
+            if(product.Id is not null)
+            {
+                product.HasReplenishments = newValue.Contains(product.Id.Value);
+            }
+        }
+    }
+
     public bool IsStopped => !IsRunning;
 
     public Visibility StartButtonVisibility => !IsRunning ? Visibility.Visible : Visibility.Collapsed;
@@ -227,7 +241,7 @@ public partial class ProductionRunViewModel : ViewModelBase, ITextInputHandler
         IProductionRunStatusService productionRunStatusService,
         IProductionRunSupplyStatusService productionRunSupplyStatusService,
         IProductionStateService productionStateService,
-        ISequenceCounterService sequenceCounterService,
+        ILotSequenceCounterService sequenceCounterService,
         ISeriesService seriesService,
         StockMovementHelperService stockMovementHelperService,
         ITerminalService terminalService,
@@ -380,7 +394,7 @@ public partial class ProductionRunViewModel : ViewModelBase, ITextInputHandler
         // RefreshProductionRunStatusesAsync having already run.
         ProductionRunModel.ProductionRunStatus = _productionRunStatuses.First(ps => ps.Code == "finished");
 
-        await SaveAsync(reloadModel: false);
+        await SaveAsync(false);
 
         await PrepareNewProductionRunAsync();
     }
@@ -426,7 +440,7 @@ public partial class ProductionRunViewModel : ViewModelBase, ITextInputHandler
     /// held in an AsyncLocal, so an action that calls back into this method on the same async flow
     /// runs inline instead of waiting on the gate it already holds, which would deadlock.
     /// </summary>
-    private async Task ExecuteExclusiveAsync(Func<CancellationToken, Task> action, CancellationToken ct)
+    private async Task ExecuteExclusiveAsync(Func<CancellationToken, Task> action, CancellationToken ct = default)
     {
         // Re-entrant call: the gate and IsBusy already belong to the outer call, so only the depth
         // is tracked here.

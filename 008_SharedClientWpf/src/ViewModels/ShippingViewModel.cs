@@ -262,13 +262,13 @@ namespace Shared.Client.Wpf.ViewModels
                 // Get Document with all includes
                 var originDocument = await _documentService.FindByIdAsync(supplierDialog.Result.Id!.Value, DocumentEXIncludes);
 
-                // Get the RM document type
-                var documentTypeRM = (await _documentTypeService.GetAllAsync()).First(d => d.Code == "RM");
+                // Get the EX document type
+                var documentTypeEX = (await _documentTypeService.GetAllAsync()).First(d => d.Code == "EX");
 
                 // Create the new document
                 var document = new Document
                 {
-                    DocumentType = documentTypeRM,
+                    DocumentType = documentTypeEX,
                     Series = _terminalSeries,
                     Date = DateTime.Today,
 

@@ -1,0 +1,10 @@
+namespace Backoffice.UI.Enums;
+
+public enum NodeKind
+{
+    RawMaterial,
+    Wip,
+    FinishedGood,
+    Shipment,
+    Rework
+}

@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace Shared.Client.Wpf.Views;
+
+public partial class ShippingView : UserControl
+{
+    public ShippingView()
+    {
+        InitializeComponent();
+    }
+}
