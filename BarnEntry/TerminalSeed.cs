@@ -30,6 +30,8 @@ public static class TerminalSeed
             EggGrader = new EggGrader
             {
                 PackingCenterLocation = packingCenter,
+                NumLanes = 8,
+                LaneTrackGroups = [1, 1, 2, 2, 3, 3, 4, 4],
                 VirtualLocation = new Location { Name = "Classificadora", IsVirtual = true, ParentId = building.Id }
             }
         });
