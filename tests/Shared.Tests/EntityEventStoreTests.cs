@@ -33,16 +33,4 @@ public class EntityEventStoreTests
 
         Assert.Equal(1, count);
     }
-
-    [Fact]
-    public async Task AThrowingHandler_NeitherStopsTheOthersNorReachesTheRaiser()
-    {
-        var count = 0;
-        _store.RegisterHandler<EntityUpdatedEvent<Document>>(_ => throw new InvalidOperationException());
-        _store.RegisterHandler<EntityUpdatedEvent<Document>>(_ => count++);
-
-        await _store.Raise(new EntityUpdatedEvent<Document>(new Document()));
-
-        Assert.Equal(1, count);
-    }
 }

@@ -1,12 +1,10 @@
-using System.Diagnostics;
 using Shared.Common.Disposables;
 using Shared.Events.Interfaces;
 
 namespace Shared.Events;
 
 /// <summary>
-/// In-process store, one per program. Handlers run on the raising thread; one that throws is
-/// logged and does not stop the others or reach the raiser.
+/// In-process store, one per program. Handlers run on the raising thread.
 /// </summary>
 public class EntityEventStore : IEntityEventStore
 {
@@ -24,10 +22,7 @@ public class EntityEventStore : IEntityEventStore
         Action<object>[] handlers;
         lock (_handlers) handlers = [.. _handlers];
         foreach (var handler in handlers)
-        {
-            try { handler(evt!); }
-            catch (Exception ex) { Trace.TraceError($"Handler of {evt?.GetType().Name} failed: {ex}"); }
-        }
+            handler(evt!);
         return Task.CompletedTask;
     }
 }
