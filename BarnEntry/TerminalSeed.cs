@@ -15,11 +15,7 @@ public static class TerminalSeed
             return;
 
         var building = new Location { Name = "Pavilhão" };
-        var packingCenter = new Location { Name = "Centro de embalagem", PackingCentreCode = "PT0000" };
         db.Locations.Add(building);
-        db.Locations.Add(packingCenter);
-        db.SaveChanges();
-
         db.Terminals.Add(new Terminal
         {
             Id = terminalId,
@@ -29,7 +25,7 @@ public static class TerminalSeed
             FinishedProductLocation = new Location { Name = "Produto acabado", ParentId = building.Id },
             EggGrader = new EggGrader
             {
-                PackingCenterLocation = packingCenter,
+                PackingCenterLocation = new Location { Name = "Centro de embalagem", PackingCentreCode = "PT0000" },
                 NumLanes = 8,
                 LaneTrackGroups = [1, 1, 2, 2, 3, 3, 4, 4],
                 VirtualLocation = new Location { Name = "Classificadora", IsVirtual = true, ParentId = building.Id }
