@@ -8,6 +8,7 @@ public static class DocumentUtil
     public static readonly string[] DocumentEXIncludes =
     [
         "DocumentLines.Product.ProductType",
+        "DocumentLines.DocumentLineAllocations.ProductPackaging",
         "Customer",
         "DeliveryCustomerAddress",
         "DocumentStatus",

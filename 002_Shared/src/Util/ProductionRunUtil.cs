@@ -18,6 +18,8 @@ public static class ProductionRunUtil
         "ProductionRunProducts.Product.ProductType",
         "ProductionRunProducts.Product.EggGrade",
         "ProductionRunProducts.Product.ProductEggSizeMappings.EggSize",
+        "ProductionRunProducts.Product.BOMs.Lines.Product.ProductType",
+        "ProductionRunProducts.Product.ProductPackagings.ProductPackagingLines.Product.ProductType",
         "ProductionRunProducts.BOM.Lines.Product.ProductType",
         "ProductionRunProducts.ProductPackaging.ProductPackagingLines.Product.ProductType",
         "ProductionRunProducts.NextProductPackaging.ProductPackagingLines.Product.ProductType",

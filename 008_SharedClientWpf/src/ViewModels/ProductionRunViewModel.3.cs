@@ -627,7 +627,7 @@ public partial class ProductionRunViewModel : ViewModelBase, ITextInputHandler
         ProductionRunModel.CurrentProductionBatch.LayDate = productionRunSupplyModel.LayDate;
         ProductionRunModel.CurrentProductionBatch.BestBeforeDate = ProductionRunModel.CurrentProductionBatch.LayDate.Value.AddDays(28);
 
-        await SaveAsync(false);
+        await SaveAsync(true);
     }
 
     #endregion

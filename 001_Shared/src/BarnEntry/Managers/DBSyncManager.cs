@@ -17,13 +17,17 @@ public class DBSyncManager
     }
 
     /// <summary>
-    /// Pushes the local document with its lines and allocations to the central server. False for an
+    /// Pushes the local document with its lines and allocations, and the rows they refer to, to the central server. False for an
     /// unknown document or when the server cannot be reached or does not store it; no retry.
     /// </summary>
     public async Task<bool> TrySyncDocument(Guid documentId)
     {
         var document = await _dbContext.Set<Document>().AsNoTracking()
-            .Include(d => d.DocumentLines).ThenInclude(l => l.DocumentLineAllocations)
+            .Include(d => d.Series).Include(d => d.Customer).Include(d => d.OriginLocation).Include(d => d.DestinationLocation)
+            .Include(d => d.DocumentLines).ThenInclude(l => l.Product)
+            .Include(d => d.DocumentLines).ThenInclude(l => l.DocumentLineAllocations).ThenInclude(a => a.Lot)
+            .Include(d => d.DocumentLines).ThenInclude(l => l.DocumentLineAllocations).ThenInclude(a => a.HandlingUnit)
+            .Include(d => d.DocumentLines).ThenInclude(l => l.DocumentLineAllocations).ThenInclude(a => a.ProductPackaging)
             .FirstOrDefaultAsync(d => d.Id == documentId);
         if (document == null)
             return false;
