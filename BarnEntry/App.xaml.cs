@@ -8,8 +8,11 @@ using Shared.Client.Services;
 using Shared.Client.Wpf.Services;
 using Shared.Client.Wpf.ViewModels;
 using Shared.Data.DbContexts;
+using Shared.Data.Entities;
 using Shared.DB;
 using Shared.DI.Infrastructure;
+using Shared.Events;
+using Shared.Events.Interfaces;
 using Shared.Interfaces;
 using Shared.Ui.Interfaces;
 
@@ -55,6 +58,10 @@ public partial class App : Application
             if (terminalId.HasValue)
                 TerminalSeed.Ensure(db, terminalId.Value);
         }
+
+        // Each saved document is pushed to the central server by a synchronizer of its own; a failed push is not retried.
+        provider.GetRequiredService<IEntityEventStore>().RegisterHandler<EntityChangedEvent<Document>>(
+            e => provider.GetRequiredService<IDocumentSynchronizer>().TrySyncDocument(e.Entity.Id!.Value));
 
         new MainWindow(provider).Show();
     }

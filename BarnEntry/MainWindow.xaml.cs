@@ -26,10 +26,18 @@ public partial class MainWindow : Window
 
     private object? ShownScreen => ((Tabs.SelectedItem as TabItem)?.Content as FrameworkElement)?.DataContext;
 
-    // Each screen loads once, when it is first shown.
+    // Each screen loads once, when it is first shown; the first one once the window has loaded, where its messages can open.
+    private async void OnLoaded(object sender, RoutedEventArgs e) => await InitializeShownScreenAsync();
+
     private async void OnTabChanged(object sender, SelectionChangedEventArgs e)
     {
-        if (e.OriginalSource == Tabs && ShownScreen is ViewModelBase screen)
+        if (e.OriginalSource == Tabs && IsLoaded)
+            await InitializeShownScreenAsync();
+    }
+
+    private async Task InitializeShownScreenAsync()
+    {
+        if (ShownScreen is ViewModelBase screen)
             await screen.EnsureInitializedAsync();
     }
 
@@ -37,7 +45,7 @@ public partial class MainWindow : Window
     private void OnPreviewTextInput(object sender, TextCompositionEventArgs e)
     {
         if (e.OriginalSource is not TextBox)
-            _scan.Append(e.Text);
+            _scan.Append(e.Text.TrimEnd('\r', '\n'));
     }
 
     private async void OnPreviewKeyDown(object sender, KeyEventArgs e)
@@ -46,6 +54,7 @@ public partial class MainWindow : Window
             return;
         var text = _scan.ToString();
         _scan.Clear();
+        e.Handled = true;
         if (ShownScreen is ITextInputHandler handler)
             await handler.HandleTextInputAsync(text);
     }
