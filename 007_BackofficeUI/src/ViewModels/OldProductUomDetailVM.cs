@@ -60,7 +60,14 @@ namespace Backoffice.UI.ViewModels
 
         private async Task InitializeAsync(ProductUom? productUom)
         {
-            await RefreshDataAsync();
+            try
+            {
+                await RefreshDataAsync();
+            }
+            catch (Exception ex)
+            {
+                _messageDialogManager.ShowError(ex.Message, "Erro ao carregar");
+            }
 
             if (productUom == null)
             {

@@ -22,6 +22,7 @@ namespace Backoffice.UI.ViewModels;
 
         private readonly UomFilter? _filter;
         private readonly string[]? _includes;
+        private readonly IDisposable _uomChangedHandler;
     
         /// <summary>
         /// Raised with true and the ticked units on confirm, or false and null on cancel.
@@ -49,7 +50,8 @@ namespace Backoffice.UI.ViewModels;
             PropertyChanged += LocationMultiselectVM_PropertyChanged;
 
             // Any change to a UOM reloads the list; earlier ticks are kept by Id.
-            _entityEventStore.RegisterHandler<EntityChangedEvent<UOM>>(evt =>
+            // The handler is released when the dialog closes.
+            _uomChangedHandler = _entityEventStore.RegisterHandler<EntityChangedEvent<UOM>>(evt =>
             {
                 LoadDataAsync();
             });
@@ -126,7 +128,7 @@ namespace Backoffice.UI.ViewModels;
                 var locations = await _uomService.GetAllAsync(_filter, _includes, false);
 
                 Items.Clear();
-                foreach (var location in locations)
+                foreach (var location in locations.Where(l => l.Name.Contains(SearchQuery, StringComparison.CurrentCultureIgnoreCase)))
                 {
                     // Ticks are matched by Id, so a unit gone from the new list drops out, and a
                     // ticked unit with a null Id ticks every null-Id unit.
@@ -141,6 +143,7 @@ namespace Backoffice.UI.ViewModels;
         [RelayCommand]
         public void Cancel()
         {
+            _uomChangedHandler.Dispose();
             RequestClose?.Invoke(false, null);
         }
 
@@ -155,6 +158,7 @@ namespace Backoffice.UI.ViewModels;
                 return;
             }
 
+            _uomChangedHandler.Dispose();
             RequestClose?.Invoke(true, selectedLocations);
         }
 

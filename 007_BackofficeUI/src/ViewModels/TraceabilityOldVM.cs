@@ -140,77 +140,85 @@ namespace Backoffice.UI.ViewModels
                 ct = _refreshCts.Token;
             }
 
-            // Runs on the UI thread because Items is an ObservableCollection bound to the view.
-            await _uiThreadHelper.RunOnUIThreadAsync(async () =>
+            try
             {
-                if (ct.IsCancellationRequested) return;
-
-                Items.Clear();
-
-                // Filter by trade lot code if provided
-                var filter = new LotFilter
-                {
-                    LotTypeId = LotType.FinishedProductId,
-                    ProductId = SelectedProduct?.Id,
-                    TradeLotCodeSearch = LotCode,
-                };
-
-                // A TradeLot can have multiple Lots, get those
-                var groupedLots = (await _lotService.GetAllAsync(filter, nameof(Lot.TradeLot)))
-                                         .GroupBy(l => l.TradeLotId)
-                                         .ToDictionary(g => g.First().TradeLot, g => g.ToList());
-
-                foreach (var (tradeLot, lots) in groupedLots)
+                // Runs on the UI thread because Items is an ObservableCollection bound to the view.
+                await _uiThreadHelper.RunOnUIThreadAsync(async () =>
                 {
                     if (ct.IsCancellationRequested) return;
 
-                    var rtl = new TraceabilityLot
+                    Items.Clear();
+
+                    // Filter by trade lot code if provided
+                    var filter = new LotFilter
                     {
-                        Name = tradeLot.Code,
+                        LotTypeId = LotType.FinishedProductId,
+                        ProductId = SelectedProduct?.Id,
+                        TradeLotCodeSearch = LotCode,
                     };
 
-                    var allHistory = new List<StockMovement>();
-                    foreach (var lot in lots)
+                    // A TradeLot can have multiple Lots, get those
+                    var groupedLots = (await _lotService.GetAllAsync(filter, nameof(Lot.TradeLot)))
+                                             .GroupBy(l => l.TradeLotId)
+                                             .ToDictionary(g => g.First().TradeLot, g => g.ToList());
+
+                    foreach (var (tradeLot, lots) in groupedLots)
                     {
                         if (ct.IsCancellationRequested) return;
 
-                        var lotFilter = new InventoryFilter()
+                        var rtl = new TraceabilityLot
                         {
-                            LotCode = lot.Code,
-                            ProductId = lot.ProductId,
-                            IncludeVirtual = true
+                            Name = tradeLot.Code,
                         };
 
-                        var movements = await _inventoryService.GetStockHistoryAsync(lotFilter);
-                        // A null history is treated as empty.
-                        allHistory.AddRange(movements ?? new List<StockMovement>());
-                    }
+                        var allHistory = new List<StockMovement>();
+                        foreach (var lot in lots)
+                        {
+                            if (ct.IsCancellationRequested) return;
 
-                    if (ct.IsCancellationRequested) return;
+                            var lotFilter = new InventoryFilter()
+                            {
+                                LotCode = lot.Code,
+                                ProductId = lot.ProductId,
+                                IncludeVirtual = true
+                            };
 
-                    // Keeps increase movements plus every EX document movement in either
-                    // direction, newest first.
-                    var sortedMovements = allHistory
-                        .Where(sm => sm.Direction == StockMovementDirection.Increase || sm.Document.DocumentTypeId == DocumentType.EXId)
-                        .OrderByDescending(sm => sm.Date)
-                        .ToList();
+                            var movements = await _inventoryService.GetStockHistoryAsync(lotFilter);
+                            // A null history is treated as empty.
+                            allHistory.AddRange(movements ?? new List<StockMovement>());
+                        }
 
-                    foreach (var pm in sortedMovements)
-                    {
                         if (ct.IsCancellationRequested) return;
 
-                        var newtrace = await SomethingRecursive(pm);
-                        rtl.Children.Add(newtrace);
+                        // Keeps increase movements plus every EX document movement in either
+                        // direction, newest first.
+                        var sortedMovements = allHistory
+                            .Where(sm => sm.Direction == StockMovementDirection.Increase || sm.Document.DocumentTypeId == DocumentType.EXId)
+                            .OrderByDescending(sm => sm.Date)
+                            .ToList();
+
+                        foreach (var pm in sortedMovements)
+                        {
+                            if (ct.IsCancellationRequested) return;
+
+                            var newtrace = await SomethingRecursive(pm);
+                            rtl.Children.Add(newtrace);
+                        }
+
+                        if (ct.IsCancellationRequested) return;
+
+                        // A trade lot is added only once its whole subtree is built, so a cancelled
+                        // run never adds a half-built entry.
+                        Items.Add(rtl);
                     }
 
-                    if (ct.IsCancellationRequested) return;
-
-                    // A trade lot is added only once its whole subtree is built, so a cancelled
-                    // run never adds a half-built entry.
-                    Items.Add(rtl);
-                }
-
-            });
+                });
+            }
+            catch (Exception ex)
+            {
+                // A failed load is shown, so the list is not silently left empty.
+                _messageDialogManager.ShowError(ex.Message, "Erro ao atualizar");
+            }
         }
 
         private Product? ShowProductSearchWindow()

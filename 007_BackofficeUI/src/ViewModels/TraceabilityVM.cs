@@ -254,6 +254,10 @@ namespace Backoffice.UI.ViewModels
                 // Um único swap na UI thread (evita Clear+Add visível)
                 await _uiThreadHelper.RunOnUIThreadAsync(() =>
                 {
+                    // A newer refresh may have started after the check above; it owns Items then.
+                    if (ct.IsCancellationRequested)
+                        return;
+
                     // Each Clear and Add raises CollectionChanged and a ScopeSummary notification.
                     // The counts are set only afterwards, so the final notification carries the
                     // new numbers.
@@ -297,9 +301,10 @@ namespace Backoffice.UI.ViewModels
         /// <summary>
         /// Builds the node for a movement and attaches what fed it. A production entry into a real
         /// location gets the virtual inputs of the same document as children. Any other movement
-        /// gets the entries into its FromLocation as children. With neither, the node is a leaf.
+        /// gets the earlier entries into its FromLocation as children. With neither, the node is a
+        /// leaf; a movement reached a second time in the same walk is a leaf too, so loops end.
         /// </summary>
-        private async Task<TraceabilityLot> SomethingBackwardRecursive(StockMovement movement, CancellationToken ct)
+        private async Task<TraceabilityLot> SomethingBackwardRecursive(StockMovement movement, CancellationToken ct, HashSet<Guid?> visited)
         {
             ct.ThrowIfCancellationRequested();
             // The reads only trigger loading; the values are discarded.
@@ -318,6 +323,8 @@ namespace Backoffice.UI.ViewModels
                 OriginLocation = movement.FromLocation,
                 DestinationLocation = movement.ToLocation
             };
+            if (!visited.Add(movement.Id))
+                return traceabilityLot;
 
             // Verifica se é uma entrada de produção (LP) - ou seja, vem de uma localização virtual
             if (movement.Document.DocumentTypeId == DocumentType.LPId && !(movement.Location.IsVirtual))
@@ -344,7 +351,7 @@ namespace Backoffice.UI.ViewModels
                 foreach (var cm in stockMovementsVirtual)
                 {
                     ct.ThrowIfCancellationRequested();
-                    var lt = await SomethingBackwardRecursive(cm, ct).ConfigureAwait(false);
+                    var lt = await SomethingBackwardRecursive(cm, ct, visited).ConfigureAwait(false);
                     traceabilityLot.Children.Add(lt);
                 }
             }
@@ -359,15 +366,15 @@ namespace Backoffice.UI.ViewModels
                 };
                 var stockMovements = await _inventoryService.GetStockHistoryAsync(stockHistoryFilter)
                     .ConfigureAwait(false);
-                // Filtra as entradas no FromLocation do movimento atual que não vêm da localização atual
+                // Filtra as entradas anteriores no FromLocation do movimento atual que não vêm da localização atual
                 var stockMovementsProcurados = stockMovements
-                    .Where(cm => cm.Direction == StockMovementDirection.Input) // Apenas entradas
+                    .Where(cm => cm.Direction == StockMovementDirection.Input && cm.Date <= movement.Date) // Apenas entradas
                     .Where(cm => cm.CounterpartLocation == null || cm.CounterpartLocation.Id != movement.Location.Id)
                     .ToList();
                 foreach (var cm in stockMovementsProcurados)
                 {
                     ct.ThrowIfCancellationRequested();
-                    var lt = await SomethingBackwardRecursive(cm, ct).ConfigureAwait(false);
+                    var lt = await SomethingBackwardRecursive(cm, ct, visited).ConfigureAwait(false);
                     traceabilityLot.Children.Add(lt);
                 }
             }
@@ -430,7 +437,7 @@ namespace Backoffice.UI.ViewModels
                         foreach (var stockMovement in stockMovementsOutput)
                         {
                             ct.ThrowIfCancellationRequested();
-                            var traceabilityLot = await SomethingBackwardRecursive(stockMovement, ct).ConfigureAwait(false);
+                            var traceabilityLot = await SomethingBackwardRecursive(stockMovement, ct, new HashSet<Guid?>()).ConfigureAwait(false);
                             rtl.Children.Add(traceabilityLot);
                         }
 

@@ -56,8 +56,14 @@ namespace Backoffice.UI.ViewModels {
         #region Data Operations
 
         private async Task LoadDataAsync() {
-            // Carregar dados em background
-            var paginatedResults = await _tradeLotService.GetPaginatedAsync(CurrentPage, PageSize, SearchQuery);
+            // Carregar dados em background; uma falha é mostrada, não descartada
+            PaginatedResult<TradeLot> paginatedResults;
+            try {
+                paginatedResults = await _tradeLotService.GetPaginatedAsync(CurrentPage, PageSize, SearchQuery);
+            } catch (Exception ex) {
+                ServiceLocator.GetRequiredService<IMessageDialogService>().ShowError(ex.Message, "Erro ao carregar");
+                return;
+            }
 
             // Atualizar UI na thread principal
             await _uiThreadHelper.RunOnUIThreadAsync(async () => {

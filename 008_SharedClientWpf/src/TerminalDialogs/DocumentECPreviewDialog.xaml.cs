@@ -13,6 +13,7 @@ namespace Shared.Client.Wpf.TerminalDialogs {
             _viewModel.Window = this;
             DataContext = _viewModel;
             _viewModel.RequestClose += ViewModel_RequestClose;
+            Closed += (_, _) => _viewModel.Dispose();
         }
 
         private void ViewModel_RequestClose(bool result) {

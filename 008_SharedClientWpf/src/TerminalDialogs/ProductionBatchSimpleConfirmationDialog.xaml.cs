@@ -262,10 +262,10 @@ public partial class ProductionBatchSimpleConfirmationDialog : Shared.Wpf.Compon
                 if (finishedProductDocumentLine.BOM != null)
                     EggQuantity = (decimal)finishedProductDocumentLine.BOM.FreshEggQuantity;
 
-                // Eggs per packaging unit, each factor defaulting to 1. For example, BOM
-                // FreshEggQuantity 1 with packaging Quantity 30 gives 30. The allocation Quantity
-                // is not part of this product.
-                decimal totalEggQuantity = EggQuantity * packagingQuantity;
+                // Eggs per packaging unit, each factor defaulting to 1, times the allocation
+                // Quantity. For example, BOM FreshEggQuantity 1 with packaging Quantity 30 and 2
+                // units produced gives 60.
+                decimal totalEggQuantity = EggQuantity * packagingQuantity * finishedProductDocumentLineAllocation.Quantity;
 
                 var eggComponentItem = new FinishedProductItem
                 {

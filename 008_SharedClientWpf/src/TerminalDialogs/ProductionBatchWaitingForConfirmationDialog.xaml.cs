@@ -55,11 +55,13 @@ namespace Shared.Client.Wpf.TerminalDialogs
             DataContext = this;
 
             // Any ProductionRun update reloads the batch, because confirmations arrive as run
-            // updates. The handler is not filtered by this batch, and the task is not awaited.
-            _entityEventStore.RegisterHandler<EntityUpdatedEvent<ProductionRun>>(evt =>
+            // updates. The handler is not filtered by this batch, the task is not awaited, and the
+            // handler is released when the dialog closes.
+            var runUpdatedHandler = _entityEventStore.RegisterHandler<EntityUpdatedEvent<ProductionRun>>(evt =>
             {
                 _ = RefreshProductionBatchAsync();
             });
+            Closed += (_, _) => runUpdatedHandler.Dispose();
 
             // The thirty-second wait counts from construction, not from the first successful load.
             _ = StartForceCloseDelayAsync();

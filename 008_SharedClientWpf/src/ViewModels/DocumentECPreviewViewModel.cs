@@ -19,7 +19,7 @@ using Microsoft.Extensions.Logging;
 
 namespace Shared.Client.Wpf.ViewModels
 {
-    public partial class DocumentECPreviewViewModel : ObservableObject
+    public partial class DocumentECPreviewViewModel : ObservableObject, IDisposable
     {
         private readonly IDocumentService _documentService;
         private readonly IDocumentTypeService _documentTypeService;
@@ -30,6 +30,7 @@ namespace Shared.Client.Wpf.ViewModels
         public Window? Window { get; set; }
         public event Action<bool>? RequestClose;
         private DocumentType _exDocumentType;
+        private readonly IDisposable _documentUpdatedHandler;
 
         [ObservableProperty]
         [NotifyPropertyChangedFor(nameof(DocumentTitle))]
@@ -50,8 +51,9 @@ namespace Shared.Client.Wpf.ViewModels
             _uiThreadHelper = Shared.DI.Infrastructure.ServiceLocator.GetRequiredService<IUIThreadHelper>();
 
             // Reloads only when the updated document is the one on screen. The reload runs on the
-            // UI thread because DocumentModel is bound to the view.
-            _entityEventStore.RegisterHandler<EntityUpdatedEvent<Document>>(async (evt) =>
+            // UI thread because DocumentModel is bound to the view. Released by Dispose when the
+            // window closes.
+            _documentUpdatedHandler = _entityEventStore.RegisterHandler<EntityUpdatedEvent<Document>>(async (evt) =>
             {
                 // Id stays null until the first load finishes, so updates that arrive before then
                 // are dropped.
@@ -68,6 +70,8 @@ namespace Shared.Client.Wpf.ViewModels
 
             InitializeAsync(documentId);
         }
+
+        public void Dispose() => _documentUpdatedHandler.Dispose();
 
         /// <summary>
         /// The document type loads before the document so DocumentTitle can include its

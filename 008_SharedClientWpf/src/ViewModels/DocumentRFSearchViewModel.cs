@@ -81,7 +81,14 @@ namespace Shared.Client.Wpf.ViewModels
 
         private async Task InitializeAsync()
         {
-            await RefreshDataAsync();
+            try
+            {
+                await RefreshDataAsync();
+            }
+            catch (Exception ex)
+            {
+                _messageDialogManager.ShowError(ex.Message, "Erro ao carregar");
+            }
         }
 
         private async Task RefreshDataAsync()
@@ -108,7 +115,17 @@ namespace Shared.Client.Wpf.ViewModels
                     DocumentStatus.ConfirmedId
                 }
             };
-            var documents = await _documentService.GetAllAsync(null, filter, DocumentUtil.DocumentRFIncludes);
+            List<Document> documents;
+            try
+            {
+                documents = await _documentService.GetAllAsync(null, filter, DocumentUtil.DocumentRFIncludes);
+            }
+            catch (Exception ex)
+            {
+                // A supplier change does not await the reload, so its failure is shown here.
+                _messageDialogManager.ShowError(ex.Message, "Erro ao carregar");
+                return;
+            }
             // Documents is bound to the view, so it is rebuilt on the UI thread. The selection is
             // restored by Id because the models are new instances. It becomes null if that
             // document is no longer listed.

@@ -48,6 +48,7 @@ public partial class ProductionByproductsViewModel : ViewModelBase
     EggGrader? _eggGrader;
     EggGraderModel? _eggGraderModel;
     List<EggProductionSystem> _eggProductionSystems = [];
+    int _refreshItemsVersion;
 
     [ObservableProperty] protected DateTime productionDate = DateTime.Today;
     [ObservableProperty] ICollectionView itemsView;
@@ -195,6 +196,7 @@ public partial class ProductionByproductsViewModel : ViewModelBase
 
     protected async Task RefreshItemsAsync()
     {
+        var version = Interlocked.Increment(ref _refreshItemsVersion);
         string[] includes = [
             "EggProductionSystem",
                 "PackingCenterLocation",
@@ -229,6 +231,10 @@ public partial class ProductionByproductsViewModel : ViewModelBase
 
         _uiThreadHelper.RunOnUIThread(() =>
         {
+            // A reload started after this one (another date or a later change) decides the list.
+            if (version != Volatile.Read(ref _refreshItemsVersion))
+                return;
+
             // The selected Id is captured before Items.Clear, because clearing nulls the selection
             // through the bound view. The item is re-selected by Id afterwards since the rows are
             // new instances. If the Id is gone after the reload, the selection stays null.

@@ -58,6 +58,7 @@ public partial class ProductionConfirmationViewModel : ViewModelBase
     private Series? _terminalSeries;
     private EggGrader? _eggGrader;
     private EggGraderModel? _eggGraderModel;
+    private int _refreshItemsVersion;
 
     #endregion Private Properties
 
@@ -125,7 +126,7 @@ public partial class ProductionConfirmationViewModel : ViewModelBase
         _uiThreadHelper = uiThreadHelper;
 
         // Handlers call RefreshItemsAsync without awaiting it, so a reload can overlap another
-        // reload; the last one to reach the UI thread decides what the list shows.
+        // reload; only the last one started fills the list, and a failed load is reported there.
         _entityEventStore.RegisterHandler<EntityChangedEvent<ProductionRun>>(evt => { RefreshItemsAsync(); });
         _entityEventStore.RegisterHandler<EntityChangedEvent<Document>>(evt => { RefreshItemsAsync(); });
         // ItemsView is bound to the Items instance that exists now. Refreshes must clear and
@@ -228,6 +229,7 @@ public partial class ProductionConfirmationViewModel : ViewModelBase
 
     protected async Task RefreshItemsAsync()
     {
+        var version = Interlocked.Increment(ref _refreshItemsVersion);
         string[] includeProperties =
         [
             nameof(ProductionBatch.EggProductionSystem),
@@ -259,11 +261,21 @@ public partial class ProductionConfirmationViewModel : ViewModelBase
 
         // Batches that have an end time are left out, so only batches still open on the chosen
         // date are listed.
-        var productionBatches = (await _productionBatchService.GetAllAsync(productionBatchFilter, includeProperties))
-            .Where(pb => !pb.EndDateTime.HasValue)
-            .ToList()
-            .Select(pb => new ProductionBatchModel(pb))
-            .ToList();
+        List<ProductionBatchModel> productionBatches;
+        try
+        {
+            productionBatches = (await _productionBatchService.GetAllAsync(productionBatchFilter, includeProperties))
+                .Where(pb => !pb.EndDateTime.HasValue)
+                .ToList()
+                .Select(pb => new ProductionBatchModel(pb))
+                .ToList();
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, "Erro ao carregar lotes de produção");
+            _messageDialogManager.Show($"Erro: {ex.Message}", "Erro Interno", MessageDialogButton.Ok, MessageDialogIcon.Error);
+            return;
+        }
         // This query runs lazily, so it is enumerated inside the UI callback when Items is
         // refilled. Batches with a null or empty product list add no rows.
         var productionRunProductBatches =
@@ -274,6 +286,10 @@ public partial class ProductionConfirmationViewModel : ViewModelBase
 
         _uiThreadHelper.RunOnUIThread(() =>
         {
+            // A reload started after this one has newer data, so this result is dropped.
+            if (version != Volatile.Read(ref _refreshItemsVersion))
+                return;
+
             // The selection is remembered by Id because the refill creates new model instances.
             // Clearing Items drops the old selected object.
             Guid? selectedItemId = SelectedItem?.Id;
@@ -471,11 +487,19 @@ public partial class ProductionConfirmationViewModel : ViewModelBase
         if (!SelectedItem.ProductionBatch.IsAwaitingConfirmation)
             return;
 
-        // This call has no try/catch and raises no event. Any list refresh depends on the service
-        // triggering the Document or ProductionRun handlers.
-        await _productionRunService.ConfirmBatchFinishedProductsAsync(
-            SelectedItem.ProductionRunProduct!.ProductionRunId!.Value,
-            SelectedItem.ProductionBatch.Id!.Value);
+        // This raises no event itself. The list refresh depends on the service triggering the
+        // Document or ProductionRun handlers; a failure is logged and shown.
+        try
+        {
+            await _productionRunService.ConfirmBatchFinishedProductsAsync(
+                SelectedItem.ProductionRunProduct!.ProductionRunId!.Value,
+                SelectedItem.ProductionBatch.Id!.Value);
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, "Erro ao confirmar lote de produção");
+            _messageDialogManager.Show($"Erro: {ex.Message}", "Erro Interno", MessageDialogButton.Ok, MessageDialogIcon.Error);
+        }
     }
     private bool CanConfirmProductionBatch()
     {
@@ -513,9 +537,17 @@ public partial class ProductionConfirmationViewModel : ViewModelBase
 
         var (printLabel, printer, reportFile, numCopies) = dialog.Result.Value;
         // The increment runs before the label is printed. If printing fails, the unit stays
-        // counted, and IncrementProduction swallows its own errors, so printing still runs after a
-        // failed increment.
-        await IncrementProduction();
+        // counted; a failed increment is shown and prints no label.
+        try
+        {
+            await PrivateIncrementProduction();
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, "Erro ao incrementar produção");
+            _messageDialogManager.Show($"Erro: {ex.Message}", "Erro Interno", MessageDialogButton.Ok, MessageDialogIcon.Error);
+            return;
+        }
 
         if (printLabel)
         {

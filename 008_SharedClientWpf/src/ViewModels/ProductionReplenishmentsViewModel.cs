@@ -150,10 +150,18 @@ namespace Shared.Client.Wpf.ViewModels
       _uiThreadHelper = uiThreadHelper;
 
       // Any production run change reloads the run from scratch. Before initialization sets
-      // _eggGrader, the reload returns without doing anything.
-      _entityEventStore.RegisterHandler<EntityChangedEvent<ProductionRun>>((evt) =>
+      // _eggGrader, the reload returns without doing anything; a failed reload is reported.
+      _entityEventStore.RegisterHandler<EntityChangedEvent<ProductionRun>>(async (evt) =>
       {
-        RefreshProductionRunAsync();
+        try
+        {
+          await RefreshProductionRunAsync();
+        }
+        catch (Exception ex)
+        {
+          _logger.LogError(ex, "Erro ao recarregar a produção");
+          _messageDialogManager.Show("Erro ao recarregar a produção: " + ex.Message, "Erro Interno", MessageDialogButton.Ok, MessageDialogIcon.Error);
+        }
       });
 
       // Document saves arrive in bursts, including the movement documents saved on this screen.
@@ -389,8 +397,10 @@ namespace Shared.Client.Wpf.ViewModels
 
       if (SelectedReplenishment.Parent.Product.ProductType.Code == "rawegg")
       {
-        // Pegar o próximo lote de produção
+        // Pegar o próximo lote de produção: o primeiro fornecimento em espera, os da fila atual
+        // (IsNext false) antes dos da próxima, como no ecrã da produção
         var nextProductionRunSupply = ProductionRunModel.ProductionRunSupplies
+          .Where(x => x.ProductionRunSupplyStatus?.Code == "waiting")
           .OrderBy(x => x.IsNext)
           .ThenBy(x => x.SortOrder)
           .FirstOrDefault();
@@ -460,7 +470,8 @@ namespace Shared.Client.Wpf.ViewModels
     [RelayCommand(CanExecute = nameof(CanReturnReplenishment))]
     private async Task ReturnReplenishment()
     {
-      if (SelectedReplenishment == null) return;
+      // A placeholder line has no stock to return.
+      if (SelectedReplenishment?.StockLevel == null) return;
 
       var existingStockLevel = SelectedReplenishment.StockLevel;
 
@@ -515,8 +526,9 @@ namespace Shared.Client.Wpf.ViewModels
       // The operator may replace the proposed origin; Item1 is the chosen destination.
       var destinationLocation = returnReplenishmentWindow.Result.Value.Item1;
 
-      // The whole stock level is moved to the destination location.
-      var document = await _stockMovementHelperService.CreateMSDocumentAsync(_terminalSeries, existingStockLevel, destinationLocation);
+      // The quantity the operator chose is moved to the destination location.
+      var stockToReturn = new StockLevel { Product = existingStockLevel.Product, Location = existingStockLevel.Location, Lot = existingStockLevel.Lot, HandlingUnit = existingStockLevel.HandlingUnit, Quantity = returnReplenishmentWindow.Result.Value.Item2 };
+      var document = await _stockMovementHelperService.CreateMSDocumentAsync(_terminalSeries, stockToReturn, destinationLocation);
 
       await _documentService.SaveDocumentAsync(document);
 
@@ -526,7 +538,7 @@ namespace Shared.Client.Wpf.ViewModels
 
     private bool CanReturnReplenishment()
     {
-      if (SelectedReplenishment == null) return false;
+      if (SelectedReplenishment?.StockLevel == null) return false;
 
       return true;
     }
@@ -725,9 +737,8 @@ namespace Shared.Client.Wpf.ViewModels
           return false;
         }
 
-        // The producer is compared with the first existing line, and only when the replenishment
-        // already has two or more lines.
-        if (replenishment.Lines.Count > 1)
+        // The producer is compared with the first existing line, once the replenishment has one.
+        if (replenishment.Lines.Count > 0)
         {
           var existingStockLine = replenishment.Lines.First();
 

@@ -100,10 +100,9 @@ public partial class ProductionRunViewModel : ViewModelBase, ITextInputHandler
 
         if (SelectedReplenishment.Parent.Product.ProductType.Code == "rawegg")
         {
-            // The raw-egg filter is taken from the first row of the supplies view as currently
-            // sorted, not from GetFirstWaitingSupply, so re-sorting the grid changes which lay
-            // date and producer are offered.
-            var firstWaitingSupply = ((ListCollectionView)ProductionRunSuppliesView)?.GetItemAt(0) as ProductionRunSupplyModel;
+            // The raw-egg filter is taken from the supply to work on next, as GetFirstWaitingSupply
+            // picks it; none waiting gives the error below.
+            var firstWaitingSupply = GetFirstWaitingSupply();
 
             if (firstWaitingSupply == null)
             {
@@ -235,10 +234,11 @@ public partial class ProductionRunViewModel : ViewModelBase, ITextInputHandler
             return;
         }
         var result = replenishmentDialog.Result.Value;
-        // Only the chosen location is used. The document moves existingStockLevel as it stands.
+        // The document moves the chosen quantity of existingStockLevel to the chosen location.
         var location = result.Item1;
+        var stockToReturn = new StockLevel { Product = existingStockLevel.Product, Location = existingStockLevel.Location, Lot = existingStockLevel.Lot, HandlingUnit = existingStockLevel.HandlingUnit, Quantity = result.Item2 };
 
-        var document = await _stockMovementHelperService.CreateMSDocumentAsync(_terminalSeries, existingStockLevel, location);
+        var document = await _stockMovementHelperService.CreateMSDocumentAsync(_terminalSeries, stockToReturn, location);
         await _documentService.SaveDocumentAsync(document);
 
         _toastManager.Show("Movimento de saida realizado com sucesso.", "Successo", "WindowArea");

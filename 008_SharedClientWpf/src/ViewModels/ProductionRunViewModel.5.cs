@@ -318,7 +318,12 @@ namespace Shared.Client.Wpf.ViewModels
         [RelayCommand(CanExecute = nameof(CanFinishProduction))]
         private async Task FinishProduction()
         {
-            _ = await this.ProductionRunService.UpdateStoppedTimeAsync(this.ProductionRunModel.Id);
+            DbQueryResult stopResult = await this.ProductionRunService.UpdateStoppedTimeAsync(this.ProductionRunModel.Id);
+
+            if (stopResult.IsSuccess is false)
+            {
+                this.ExceptionHandlingService.HandleExceptionToApplicationLog(new($"Unable to finish the production.{Environment.NewLine}Error message: {stopResult.ReasonPhrase}.{Environment.NewLine}Content: {stopResult.Content}"));
+            }
         }
 
         /// <summary>
@@ -443,9 +448,21 @@ namespace Shared.Client.Wpf.ViewModels
 
             // The product's stop time is set before its alive time is overwritten with the edited
             // value.
-            _ = await this.ProductionRunService.UpdateStoppedTimeAsync(SelectedProductionRunProduct.Id);
+            DbQueryResult stopResult = await this.ProductionRunService.UpdateStoppedTimeAsync(SelectedProductionRunProduct.Id);
 
-            _ = await this.ProductionRunService.UpdateAliveTimeAsync(SelectedProductionRunProduct.Id, (ulong) productionDowntimeCountEdit.AliveTime);
+            if (stopResult.IsSuccess is false)
+            {
+                this.ExceptionHandlingService.HandleExceptionToApplicationLog(new($"Unable to edit the production count.{Environment.NewLine}Error message: {stopResult.ReasonPhrase}.{Environment.NewLine}Content: {stopResult.Content}"));
+
+                return;
+            }
+
+            DbQueryResult aliveResult = await this.ProductionRunService.UpdateAliveTimeAsync(SelectedProductionRunProduct.Id, (ulong) productionDowntimeCountEdit.AliveTime);
+
+            if (aliveResult.IsSuccess is false)
+            {
+                this.ExceptionHandlingService.HandleExceptionToApplicationLog(new($"Unable to edit the production count.{Environment.NewLine}Error message: {aliveResult.ReasonPhrase}.{Environment.NewLine}Content: {aliveResult.Content}"));
+            }
         }
 
         [RelayCommand(CanExecute = nameof(CanPrintPackagingLabel))]

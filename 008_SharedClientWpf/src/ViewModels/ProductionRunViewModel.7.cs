@@ -27,7 +27,7 @@ public partial class ProductionRunViewModel : ViewModelBase, ITextInputHandler
         {
             // One timestamp serves as both the old batch's end and the new batch's start.
             var endDate = DateTime.Now;
-            var supplyFromView = (((CollectionView)ProductionRunSuppliesView)?.GetItemAt(0)) as ProductionRunSupplyModel;
+            var supplyFromView = ProductionRunSuppliesView?.OfType<ProductionRunSupplyModel>().FirstOrDefault();
             var eligibleWaitingSupply = GetFirstWaitingSupply();
             var batch = ProductionRunModel.CurrentProductionBatch;
             if (batch != null)
@@ -120,9 +120,11 @@ public partial class ProductionRunViewModel : ViewModelBase, ITextInputHandler
         }
         catch (Exception ex)
         {
-            // Errors are logged and shown rather than rethrown, so callers never see them.
+            // Errors are logged and shown, then rethrown, so the caller does not go on with a
+            // batch that was not created.
             _logger.LogError(ex, "Erro ao criar novo lote de produção");
             _messageDialogManager.ShowError($"Erro ao criar novo lote de produção: {ex.Message}", "Erro Interno");
+            throw;
         }
     }
 }

@@ -429,7 +429,10 @@ public partial class ProductionRunViewModel : ViewModelBase, ITextInputHandler
         if (Volatile.Read(ref _suppressRefreshCount) > 0)
         {
             Interlocked.Exchange(ref _refreshPending, 1);
-            return;
+            // If the last scope was disposed meanwhile, it may have missed the flag; whoever takes
+            // the flag back performs the refresh.
+            if (Volatile.Read(ref _suppressRefreshCount) > 0 || Interlocked.Exchange(ref _refreshPending, 0) == 0)
+                return;
         }
 
         RefreshProductionRunAsync("EntityEvent").LogExceptions(_logger, nameof(RefreshProductionRunAsync));

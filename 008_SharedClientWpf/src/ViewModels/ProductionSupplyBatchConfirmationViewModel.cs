@@ -45,6 +45,9 @@ public partial class ProductionSupplyBatchConfirmationViewModel : ObservableObje
     {
         try
         {
+            // Yields first, so the dialog has subscribed to RequestClose before it is raised.
+            await Task.Yield();
+
             // Confirmed batches are rejected before any product lookup.
             if (productionRunSupplyBatch.IsConfirmed)
             {

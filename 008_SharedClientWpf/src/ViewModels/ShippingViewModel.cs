@@ -117,8 +117,8 @@ namespace Shared.Client.Wpf.ViewModels
 
             _entityEventStore.RegisterHandler<EntityChangedEvent<DocumentLease>>(evt => RefreshDocuments());
 
-            // The load is started without being awaited. Its failures are reported only through
-            // the dialog in LoadDataAsync.
+            // The load is started without being awaited. Its failures are reported through the
+            // dialog in LoadDataAsync or in RefreshDocuments.
             LoadDataAsync();
         }
 
@@ -198,51 +198,61 @@ namespace Shared.Client.Wpf.ViewModels
 
         protected async Task RefreshDocuments()
         {
-            DocumentFilter filter = new DocumentFilter
+            try
             {
-                DocumentTypeId = DocumentType.EXId,
-                DocumentStatusIds = new List<Guid> { DocumentStatus.OpenId },
-            };
-            List<Document> documents = await _documentService.GetAllAsync(SearchQuery, filter, DocumentEXIncludes);
-
-            // Order internally by number descending
-            documents = documents.OrderByDescending(d => d.Number).ToList();
-
-            IReadOnlyCollection<DocumentLease> documentLeases = await _documentLeaseStore.GetActiveAsync();
-
-            // Data is fetched first; only the collection rebuild runs on the UI thread, because
-            // event handlers can call this from elsewhere and the bound collection must change on
-            // the UI thread.
-            _uiThreadHelper.RunOnUIThread(() =>
-            {
-                var selectedDocumentId = SelectedDocument?.Id;
-                
-                Documents.Clear();
-                foreach (var document in documents)
+                DocumentFilter filter = new DocumentFilter
                 {
-                    var item = new DocumentModel(document);                    
-                    // A document shows as locked when any active lease exists for its id. Leases
-                    // are not filtered by user here.
-                    if (documentLeases.FirstOrDefault(dl => dl.DocumentId == document.Id.Value) is not null)
-                    {
-                        item.IsLocked = true;
-                    }
-                    Documents.Add(item);
-                }
+                    DocumentTypeId = DocumentType.EXId,
+                    DocumentStatusIds = ShowClosed
+                        ? new List<Guid> { DocumentStatus.OpenId, DocumentStatus.ClosedId, DocumentStatus.FinishedId }
+                        : new List<Guid> { DocumentStatus.OpenId },
+                };
+                List<Document> documents = await _documentService.GetAllAsync(SearchQuery, filter, DocumentEXIncludes);
 
-                // The selection is restored by id after the rebuild. With no prior selection, the
-                // first row is chosen. If the previously selected document is gone, the selection
-                // becomes null, which disables EditDocument.
-                SelectedDocument = selectedDocumentId == null
-                    ? Documents.FirstOrDefault()
-                    : Documents.FirstOrDefault(d => d.Id == selectedDocumentId);
-            });
+                // Order internally by number descending
+                documents = documents.OrderByDescending(d => d.Number).ToList();
+
+                IReadOnlyCollection<DocumentLease> documentLeases = await _documentLeaseStore.GetActiveAsync();
+
+                // Data is fetched first; only the collection rebuild runs on the UI thread, because
+                // event handlers can call this from elsewhere and the bound collection must change on
+                // the UI thread.
+                _uiThreadHelper.RunOnUIThread(() =>
+                {
+                    var selectedDocumentId = SelectedDocument?.Id;
+                
+                    Documents.Clear();
+                    foreach (var document in documents)
+                    {
+                        var item = new DocumentModel(document);                    
+                        // A document shows as locked when any active lease exists for its id. Leases
+                        // are not filtered by user here.
+                        if (documentLeases.FirstOrDefault(dl => dl.DocumentId == document.Id.Value) is not null)
+                        {
+                            item.IsLocked = true;
+                        }
+                        Documents.Add(item);
+                    }
+
+                    // The selection is restored by id after the rebuild. With no prior selection, the
+                    // first row is chosen. If the previously selected document is gone, the selection
+                    // becomes null, which disables EditDocument.
+                    SelectedDocument = selectedDocumentId == null
+                        ? Documents.FirstOrDefault()
+                        : Documents.FirstOrDefault(d => d.Id == selectedDocumentId);
+                });
+            }
+            catch (Exception ex)
+            {
+                // Most callers do not await the reload, so its failure is shown here.
+                _messageDialogManager.Show(ex.Message, "Erro ao atualizar");
+            }
         }
 
         [RelayCommand]
         private async Task Search()
         {
-            RefreshDocuments();
+            await RefreshDocuments();
         }
 
         [RelayCommand]

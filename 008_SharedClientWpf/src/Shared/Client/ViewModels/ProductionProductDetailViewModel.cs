@@ -133,6 +133,9 @@ public partial class ProductionProductDetailViewModel : ObservableObject
 	{
 		try
 		{
+			// Yields first, so the dialog has subscribed to RequestClose before a failure closes it.
+			await Task.Yield();
+
 			// Subscribed before lanes are added so every added lane gets its PropertyChanged
 			// hooked and selection changes re-query both save commands.
 			Lanes.CollectionChanged += Lanes_CollectionChanged;
@@ -206,6 +209,7 @@ public partial class ProductionProductDetailViewModel : ObservableObject
 	private void LoadProductionRunProduct(ProductionRunProduct productionRunProduct)
 	{
 		ProductionRunProductModel = new ProductionRunProductModel(productionRunProduct);
+		ProductionRunProductModel.PropertyChanged += ProductionRunProductModel_PropertyChanged;
 
 		// Lanes stored on the entry outside the listed range are not shown.
 		foreach (var lane in Lanes)
