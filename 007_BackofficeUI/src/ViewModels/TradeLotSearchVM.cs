@@ -10,10 +10,11 @@ using Shared.Interfaces;
 using Shared.Ui.Interfaces;
 
 namespace Backoffice.UI.ViewModels {
-    public partial class TradeLotSearchVM : ObservableObject {
+    public partial class TradeLotSearchVM : ObservableObject, IDisposable {
         private readonly ITradeLotService _tradeLotService;
         private readonly IEntityEventStore _entityEventStore;
         private readonly IUIThreadHelper _uiThreadHelper;
+        private readonly IDisposable _tradeLotChangedHandler;
         public event Action<bool, TradeLot?>? RequestClose;
         public ObservableCollection<TradeLot> Items { get; } = [];
         [ObservableProperty]
@@ -43,13 +44,15 @@ namespace Backoffice.UI.ViewModels {
             _uiThreadHelper = ServiceLocator.GetRequiredService<IUIThreadHelper>();
 
             // Any TradeLot change reloads the current page with the current query. The load is not
-            // awaited, so overlapping loads can each clear and refill Items.
-            _entityEventStore.RegisterHandler<EntityChangedEvent<TradeLot>>(evt => {
+            // awaited, so overlapping loads can each clear and refill Items. Dispose releases the handler.
+            _tradeLotChangedHandler = _entityEventStore.RegisterHandler<EntityChangedEvent<TradeLot>>(evt => {
                 _ = LoadDataAsync();
             });
             // The constructor cannot await, so the first load runs in the background.
             _ = LoadDataAsync();
         }
+
+        public void Dispose() => _tradeLotChangedHandler.Dispose();
 
         #endregion
 

@@ -17,6 +17,7 @@ public partial class TradeLotSearchWindow : Window
             Result = result;
             DialogResult = hasResult;
         };
+        Closed += (_, _) => vm.Dispose();
         InitializeComponent();
     }
 }

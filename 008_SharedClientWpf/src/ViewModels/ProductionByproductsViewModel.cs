@@ -218,11 +218,22 @@ public partial class ProductionByproductsViewModel : ViewModelBase
         // Batches with an EndDateTime are dropped after loading, so the list only shows open
         // batches for the chosen date. The first ToList materialises the query before each batch
         // is wrapped in a ProductionBatchModel.
-        var pbs = (await _productionBatchService.GetAllAsync(filter, includes))
-            .Where(pb => pb.EndDateTime == null)
-            .ToList()
-            .Select(pb => new ProductionBatchModel(pb))
-            .ToList();
+        List<ProductionBatchModel> pbs;
+        try
+        {
+            pbs = (await _productionBatchService.GetAllAsync(filter, includes))
+                .Where(pb => pb.EndDateTime == null)
+                .ToList()
+                .Select(pb => new ProductionBatchModel(pb))
+                .ToList();
+        }
+        catch (Exception ex)
+        {
+            // Most callers do not await the reload, so its failure is logged and shown here.
+            _logger.LogError(ex, "Erro ao carregar lotes de produção");
+            _messageDialogManager.Show($"Erro: {ex.Message}", "Erro Interno", MessageDialogButton.OK, MessageDialogIcon.Error);
+            return;
+        }
 
         // Only batches that have supply batches contribute rows. A batch with none never appears
         // in the list and cannot be selected, edited or confirmed here.
