@@ -8,10 +8,10 @@ public class StockMovementHelperService(IDocumentTypeService documentTypeService
 {
     /// <summary>
     /// Builds, without saving, a finished "MS" transfer of the stock level (its product, lot,
-    /// handling unit and quantity) from its location to the destination. Saving it moves the
-    /// stock.
+    /// handling unit and quantity, or the quantity given) from its location to the destination.
+    /// Saving it moves the stock.
     /// </summary>
-    public async Task<Document> CreateMSDocumentAsync(Series? series, StockLevel stockLevel, Location destinationLocation)
+    public async Task<Document> CreateMSDocumentAsync(Series? series, StockLevel stockLevel, Location destinationLocation, decimal? quantity = null)
     {
         var documentType = (await documentTypeService.GetAllAsync()).First(t => t.Code == "MS");
         var documentStatus = (await documentStatusService.GetAllAsync()).First(s => s.Code == "finished");
@@ -30,7 +30,7 @@ public class StockMovementHelperService(IDocumentTypeService documentTypeService
                 {
                     LineNumber = 1,
                     Product = stockLevel.Product,
-                    Quantity = stockLevel.Quantity,
+                    Quantity = quantity ?? stockLevel.Quantity,
                     DocumentLineAllocations =
                     [
                         new DocumentLineAllocation
@@ -38,7 +38,7 @@ public class StockMovementHelperService(IDocumentTypeService documentTypeService
                             Product = stockLevel.Product,
                             Lot = stockLevel.Lot,
                             HandlingUnit = stockLevel.HandlingUnit,
-                            Quantity = stockLevel.Quantity,
+                            Quantity = quantity ?? stockLevel.Quantity,
                         }
                     ]
                 }

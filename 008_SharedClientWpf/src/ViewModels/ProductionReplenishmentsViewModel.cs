@@ -527,8 +527,7 @@ namespace Shared.Client.Wpf.ViewModels
       var destinationLocation = returnReplenishmentWindow.Result.Value.Item1;
 
       // The quantity the operator chose is moved to the destination location.
-      var stockToReturn = new StockLevel { Product = existingStockLevel.Product, Location = existingStockLevel.Location, Lot = existingStockLevel.Lot, HandlingUnit = existingStockLevel.HandlingUnit, Quantity = returnReplenishmentWindow.Result.Value.Item2 };
-      var document = await _stockMovementHelperService.CreateMSDocumentAsync(_terminalSeries, stockToReturn, destinationLocation);
+      var document = await _stockMovementHelperService.CreateMSDocumentAsync(_terminalSeries, existingStockLevel, destinationLocation, returnReplenishmentWindow.Result.Value.Item2);
 
       await _documentService.SaveDocumentAsync(document);
 

@@ -236,9 +236,8 @@ public partial class ProductionRunViewModel : ViewModelBase, ITextInputHandler
         var result = replenishmentDialog.Result.Value;
         // The document moves the chosen quantity of existingStockLevel to the chosen location.
         var location = result.Item1;
-        var stockToReturn = new StockLevel { Product = existingStockLevel.Product, Location = existingStockLevel.Location, Lot = existingStockLevel.Lot, HandlingUnit = existingStockLevel.HandlingUnit, Quantity = result.Item2 };
 
-        var document = await _stockMovementHelperService.CreateMSDocumentAsync(_terminalSeries, stockToReturn, location);
+        var document = await _stockMovementHelperService.CreateMSDocumentAsync(_terminalSeries, existingStockLevel, location, result.Item2);
         await _documentService.SaveDocumentAsync(document);
 
         _toastManager.Show("Movimento de saida realizado com sucesso.", "Successo", "WindowArea");
