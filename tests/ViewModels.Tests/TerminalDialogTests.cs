@@ -6,12 +6,12 @@ namespace ViewModels.Tests;
 
 /// <summary>
 /// Dialog view models start loading in their constructor; the dialog subscribes to RequestClose
-/// only after that, as the dialogs of the terminal do.
+/// only after that, on the dispatcher, as the dialogs of the terminal do.
 /// </summary>
 public class TerminalDialogTests
 {
     [Fact]
-    public async Task SupplyBatchConfirmation_OfAConfirmedBatch_ClosesTheDialog()
+    public void SupplyBatchConfirmation_OfAConfirmedBatch_ClosesTheDialog() => ViewModelDb.OnDispatcher(async () =>
     {
         using var db = ViewModelDb.Create();
         var closed = new TaskCompletionSource<bool>();
@@ -21,10 +21,10 @@ public class TerminalDialogTests
 
         Assert.False(await closed.Task.WaitAsync(TimeSpan.FromSeconds(5)));
         Assert.Single(db.Shown());
-    }
+    });
 
     [Fact]
-    public async Task ProductDetail_GraderWithoutLaneMappings_ClosesTheDialog()
+    public void ProductDetail_GraderWithoutLaneMappings_ClosesTheDialog() => ViewModelDb.OnDispatcher(async () =>
     {
         using var db = ViewModelDb.Create();
         var closed = new TaskCompletionSource<bool>();
@@ -34,7 +34,7 @@ public class TerminalDialogTests
 
         Assert.False(await closed.Task.WaitAsync(TimeSpan.FromSeconds(5)));
         Assert.StartsWith("Erro ao inicializar", Assert.Single(db.Shown()));
-    }
+    });
 
     [Fact]
     public async Task ProductDetail_OfAnExistingRunProduct_ChoosingAnotherProductTakesItsBomAndPackaging()

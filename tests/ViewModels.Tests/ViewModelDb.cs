@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using Microsoft.Extensions.DependencyInjection;
 using Shared.DB.Tests;
 using Shared.DI.Infrastructure;
@@ -37,6 +38,41 @@ public static class ViewModelDb
     {
         for (var i = 0; i < 100 && !condition(); i++)
             await Task.Delay(100);
+    }
+
+    /// <summary>
+    /// Runs a test as the dialogs run on the dispatcher: under a context that runs the work posted
+    /// to it one piece at a time on this thread, each only after the current step.
+    /// </summary>
+    public static void OnDispatcher(Func<Task> test)
+    {
+        var dispatcher = new PostedWorkQueue();
+        var previous = SynchronizationContext.Current;
+        SynchronizationContext.SetSynchronizationContext(dispatcher);
+        try
+        {
+            var run = test();
+            while (!run.IsCompleted)
+                dispatcher.RunNext();
+            run.GetAwaiter().GetResult();
+        }
+        finally
+        {
+            SynchronizationContext.SetSynchronizationContext(previous);
+        }
+    }
+
+    private sealed class PostedWorkQueue : SynchronizationContext
+    {
+        private readonly BlockingCollection<(SendOrPostCallback Work, object? State)> _posted = [];
+
+        public override void Post(SendOrPostCallback d, object? state) => _posted.Add((d, state));
+
+        public void RunNext()
+        {
+            var (work, state) = _posted.Take();
+            work(state);
+        }
     }
 
     private sealed class InlineUIThread : Shared.Interfaces.IUIThreadHelper, Shared.Ui.Interfaces.IUIThreadHelper
