@@ -131,16 +131,16 @@ namespace Backoffice.UI.ViewModels
         {
             if (oldValue != null)
             {
-                oldValue.PropertyChanged -= BomLineModel_PropertyChanged;
+                oldValue.PropertyChanged -= ProductUomModel_PropertyChanged;
                 oldValue.Dispose();
             }
             if (newValue != null)
             {
-                newValue.PropertyChanged += BomLineModel_PropertyChanged;
+                newValue.PropertyChanged += ProductUomModel_PropertyChanged;
             }
         }
 
-        private void BomLineModel_PropertyChanged(object? sender, PropertyChangedEventArgs e)
+        private void ProductUomModel_PropertyChanged(object? sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == nameof(ProductUomModel.IsChanged))
             {

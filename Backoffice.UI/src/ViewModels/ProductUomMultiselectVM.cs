@@ -47,7 +47,7 @@ namespace Backoffice.UI.ViewModels;
             _includes = includes;
 
             Items.CollectionChanged += Items_CollectionChanged;
-            PropertyChanged += LocationMultiselectVM_PropertyChanged;
+            PropertyChanged += ProductUomMultiselectVM_PropertyChanged;
 
             // Any change to a UOM reloads the list; earlier ticks are kept by Id.
             // The handler is released when the dialog closes.
@@ -63,7 +63,7 @@ namespace Backoffice.UI.ViewModels;
         /// HasAnySelectedItems is computed, so it only notifies when raised by hand; this passes
         /// that on so the Confirm button's enabled state follows it.
         /// </summary>
-        private void LocationMultiselectVM_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void ProductUomMultiselectVM_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == nameof(HasAnySelectedItems))
             {
@@ -125,15 +125,15 @@ namespace Backoffice.UI.ViewModels;
                     .Select(i => i.Id)
                     .ToList();
 
-                var locations = await _uomService.GetAllAsync(_filter, _includes, false);
+                var uoms = await _uomService.GetAllAsync(_filter, _includes, false);
 
                 Items.Clear();
-                foreach (var location in locations.Where(l => l.Name.Contains(SearchQuery, StringComparison.CurrentCultureIgnoreCase)))
+                foreach (var uom in uoms.Where(u => u.Name.Contains(SearchQuery, StringComparison.CurrentCultureIgnoreCase)))
                 {
                     // Ticks are matched by Id, so a unit gone from the new list drops out, and a
                     // ticked unit with a null Id ticks every null-Id unit.
-                    var selectableItem = new SelectableItem<UOM>(location,
-                        selectedIds.Contains(location.Id));
+                    var selectableItem = new SelectableItem<UOM>(uom,
+                        selectedIds.Contains(uom.Id));
 
                     Items.Add(selectableItem);
                 }
@@ -150,16 +150,16 @@ namespace Backoffice.UI.ViewModels;
         [RelayCommand(CanExecute = nameof(CanConfirm))]
         public void Confirm()
         {
-            List<UOM> selectedLocations = GetSelectedItems();
+            List<UOM> selectedUoms = GetSelectedItems();
             // Guards a direct call that skips CanConfirm; an empty selection never closes the
             // dialog.
-            if (selectedLocations.Count == 0)
+            if (selectedUoms.Count == 0)
             {
                 return;
             }
 
             _uomChangedHandler.Dispose();
-            RequestClose?.Invoke(true, selectedLocations);
+            RequestClose?.Invoke(true, selectedUoms);
         }
 
         public bool CanConfirm()

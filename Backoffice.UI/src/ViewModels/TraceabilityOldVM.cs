@@ -82,7 +82,7 @@ namespace Backoffice.UI.ViewModels
         /// expand further. Their children are the same document's increase movements into a virtual
         /// location.
         /// </summary>
-        private async Task<TraceabilityLot> SomethingRecursive(StockMovement movement)
+        private async Task<TraceabilityLot> BuildTraceAsync(StockMovement movement)
         {
             var tl = new TraceabilityLot
             {
@@ -115,7 +115,7 @@ namespace Backoffice.UI.ViewModels
                 var children = docMovements.Where(cm => cm.Direction == StockMovementDirection.Increase && (cm.ToLocation?.IsVirtual ?? false)).ToList();
                 foreach (var child in children)
                 {
-                    var newtrace = await SomethingRecursive(child);
+                    var newtrace = await BuildTraceAsync(child);
                     tl.Children.Add(newtrace);
                 }
             }
@@ -201,7 +201,7 @@ namespace Backoffice.UI.ViewModels
                         {
                             if (ct.IsCancellationRequested) return;
 
-                            var newtrace = await SomethingRecursive(pm);
+                            var newtrace = await BuildTraceAsync(pm);
                             rtl.Children.Add(newtrace);
                         }
 

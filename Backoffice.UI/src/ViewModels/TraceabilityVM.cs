@@ -304,7 +304,7 @@ namespace Backoffice.UI.ViewModels
         /// gets the earlier entries into its FromLocation as children. With neither, the node is a
         /// leaf; a movement reached a second time in the same walk is a leaf too, so loops end.
         /// </summary>
-        private async Task<TraceabilityLot> SomethingBackwardRecursive(StockMovement movement, CancellationToken ct, HashSet<Guid?> visited)
+        private async Task<TraceabilityLot> BuildBackwardTraceAsync(StockMovement movement, CancellationToken ct, HashSet<Guid?> visited)
         {
             ct.ThrowIfCancellationRequested();
             // The reads only trigger loading; the values are discarded.
@@ -327,7 +327,7 @@ namespace Backoffice.UI.ViewModels
                 return traceabilityLot;
 
             // Verifica se é uma entrada de produção (LP) - ou seja, vem de uma localização virtual
-            if (movement.Document.DocumentTypeId == DocumentType.LPId && !(movement.Location.IsVirtual))
+            if (movement.Document.DocumentTypeId == DocumentType.LPId && !movement.Location.IsVirtual)
             {
                 var inventoryFilter = new InventoryFilter
                 {
@@ -351,7 +351,7 @@ namespace Backoffice.UI.ViewModels
                 foreach (var cm in stockMovementsVirtual)
                 {
                     ct.ThrowIfCancellationRequested();
-                    var lt = await SomethingBackwardRecursive(cm, ct, visited).ConfigureAwait(false);
+                    var lt = await BuildBackwardTraceAsync(cm, ct, visited).ConfigureAwait(false);
                     traceabilityLot.Children.Add(lt);
                 }
             }
@@ -374,7 +374,7 @@ namespace Backoffice.UI.ViewModels
                 foreach (var cm in stockMovementsProcurados)
                 {
                     ct.ThrowIfCancellationRequested();
-                    var lt = await SomethingBackwardRecursive(cm, ct, visited).ConfigureAwait(false);
+                    var lt = await BuildBackwardTraceAsync(cm, ct, visited).ConfigureAwait(false);
                     traceabilityLot.Children.Add(lt);
                 }
             }
@@ -431,13 +431,13 @@ namespace Backoffice.UI.ViewModels
                         var stockMovements = await _inventoryService.GetStockHistoryAsync(stockMoveFilter)
                             .ConfigureAwait(false);
                         // Every input of the lot is traced back on its own, newest first.
-                        var stockMovementsOutput = stockMovements.Where(sm => sm.Direction == StockMovementDirection.Input)
+                        var stockMovementsInput = stockMovements.Where(sm => sm.Direction == StockMovementDirection.Input)
                             .OrderByDescending(sm => sm.Date)
                             .ToList();
-                        foreach (var stockMovement in stockMovementsOutput)
+                        foreach (var stockMovement in stockMovementsInput)
                         {
                             ct.ThrowIfCancellationRequested();
-                            var traceabilityLot = await SomethingBackwardRecursive(stockMovement, ct, new HashSet<Guid?>()).ConfigureAwait(false);
+                            var traceabilityLot = await BuildBackwardTraceAsync(stockMovement, ct, new HashSet<Guid?>()).ConfigureAwait(false);
                             rtl.Children.Add(traceabilityLot);
                         }
 
@@ -526,7 +526,7 @@ namespace Backoffice.UI.ViewModels
                         foreach (var firstInput in stockMovementsInput)
                         {
                             ct.ThrowIfCancellationRequested();
-                            var traceabilityLot = await SomethingForwardRecursive(firstInput, ct, movimentosProcessados).ConfigureAwait(false);
+                            var traceabilityLot = await BuildForwardTraceAsync(firstInput, ct, movimentosProcessados).ConfigureAwait(false);
                             rtl.Children.Add(traceabilityLot);
                         }
 
@@ -549,7 +549,7 @@ namespace Backoffice.UI.ViewModels
         /// follows production consumption, then later outputs at the destination. Only the
         /// Document, Product and Date of a movement are read without a null check.
         /// </summary>
-        private async Task<TraceabilityLot> SomethingForwardRecursive(StockMovement movement, CancellationToken ct, HashSet<string> visited)
+        private async Task<TraceabilityLot> BuildForwardTraceAsync(StockMovement movement, CancellationToken ct, HashSet<string> visited)
         {
             ct.ThrowIfCancellationRequested();
             var traceabilityLot = new TraceabilityLot
@@ -593,16 +593,16 @@ namespace Backoffice.UI.ViewModels
                     stockMovements = stockMovements
                         .Where(m => m.ProductionBatch != null && m.ProductionBatch.Id == movement.ProductionBatch.Id)
                         .ToList();
-                var movementsVirtual = stockMovements
+                var movementsReal = stockMovements
                     .Where(m => m.Direction == StockMovementDirection.Input &&
                             m.ToLocation != null &&
                             !m.ToLocation.IsVirtual) // Apenas movimentos de entrada em localizações reais (não virtuais)
                     .OrderBy(m => m.Date) // Ordena pela data mais antiga para mais recente
                     .ToList();
-                foreach (var mv in movementsVirtual)
+                foreach (var mv in movementsReal)
                 {
                     ct.ThrowIfCancellationRequested();
-                    var lt = await SomethingForwardRecursive(mv, ct, visited).ConfigureAwait(false);
+                    var lt = await BuildForwardTraceAsync(mv, ct, visited).ConfigureAwait(false);
                     traceabilityLot.Children.Add(lt);
                 }
                 return traceabilityLot; // Encerra a recursão, pois o produto já foi consumido na produção.
@@ -636,7 +636,7 @@ namespace Backoffice.UI.ViewModels
             {
 
                 ct.ThrowIfCancellationRequested();
-                var traceabilityLotNext = await SomethingForwardRecursive(nextMovement, ct, visited).ConfigureAwait(false);
+                var traceabilityLotNext = await BuildForwardTraceAsync(nextMovement, ct, visited).ConfigureAwait(false);
                 traceabilityLot.Children.Add(traceabilityLotNext);
 
             }
@@ -663,7 +663,7 @@ namespace Backoffice.UI.ViewModels
 
         private Product? ShowProductSearchWindow()
         {
-            var win = new ProductSearchWindow(null, null, null);
+            var win = new ProductSearchWindow();
             var result = win.ShowDialog();
             if (result == true && win.Result is not null)
                 return win.Result;
