@@ -50,7 +50,7 @@ public class DomainServiceTests
         Assert.Equal(Line.Id, inventory.Filter!.LocationId);
         Assert.Equal([(Eggs, true, 150m, 2), (Box, true, 0m, 0), (NewBox, true, 0m, 0), (Tape, false, 3m, 1)],
             result.Select(r => (r.Product, r.IsRequired, r.Stock, r.Lines.Count)));
-        Assert.All(result.SelectMany(r => r.Lines.Select(l => (r, l.Parent))), x => Assert.Same(x.r, x.Item2));
+        Assert.All(result.SelectMany(r => r.Lines.Select(l => (r, l.Parent))), x => Assert.Same(x.r, x.Parent));
     }
 
     [Fact]

@@ -77,7 +77,7 @@ public partial class ProductionBatchDetailDialog : Shared.Wpf.Components.Termina
     private async Task LoadProductionBatchAsync(Guid documentId) {
 
         // A missing document takes the same error-and-close path.
-        Document document = await _documentService.FindByIdAsync(documentId, DocumentUtil.DocumentOPIncludes)
+        Document document = await _documentService.FindByIdAsync(documentId, DocumentUtil.DocumentLPIncludes)
             ?? throw new ArgumentNullException(nameof(document), "Document cannot be null.");
 
         ProductionBatchDocumentModel = new DocumentModel(document);

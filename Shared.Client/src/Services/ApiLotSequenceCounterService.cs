@@ -12,8 +12,8 @@ public class ApiLotSequenceCounterService : ILotSequenceCounterService {
     /// Stored but never read here.
     /// </summary>
     private readonly IEntityEventStore _entityEventStore;
-    public ApiLotSequenceCounterService(IApiClient apiCLient, IEntityEventStore entityEventStore) {
-        _apiClient = apiCLient;
+    public ApiLotSequenceCounterService(IApiClient apiClient, IEntityEventStore entityEventStore) {
+        _apiClient = apiClient;
         _entityEventStore = entityEventStore;
     }
 

@@ -13,9 +13,9 @@ public class ApiSsccSequenceCounterService : ISsccSequenceCounterService
     private readonly IApiClient _apiClient;
     private readonly IEntityEventStore _entityEventStore;
 
-    public ApiSsccSequenceCounterService(IApiClient apiCLient, IEntityEventStore entityEventStore)
+    public ApiSsccSequenceCounterService(IApiClient apiClient, IEntityEventStore entityEventStore)
     {
-        _apiClient = apiCLient;
+        _apiClient = apiClient;
         _entityEventStore = entityEventStore;
     }
 

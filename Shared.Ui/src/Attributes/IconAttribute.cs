@@ -21,11 +21,11 @@ public sealed class IconAttribute : Attribute
     {
         // An undefined numeric value turns into digits from ToString, matches no member and falls
         // through to the empty string.
-        var member = typeof(FontAwesomeIcon).GetMember(icon.ToString());
+        var members = typeof(FontAwesomeIcon).GetMember(icon.ToString());
 
-        if (member.Length > 0)
+        if (members.Length > 0)
         {
-            var attributes = member[0].GetCustomAttributes(typeof(IconAttribute), false);
+            var attributes = members[0].GetCustomAttributes(typeof(IconAttribute), false);
 
             if (attributes.Length > 0)
             {

@@ -24,11 +24,6 @@ public static class DocumentUtil
         "DocumentLines.DocumentLineAllocations.Product",
     ];
 
-    /// <summary>
-    /// Its one caller loads the batch document, an LP document.
-    /// </summary>
-    public static readonly string[] DocumentOPIncludes = DocumentLPIncludes;
-
     public static readonly string[] DocumentRFIncludes =
     [
         "DocumentStatus",

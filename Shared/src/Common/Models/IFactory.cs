@@ -4,9 +4,9 @@ namespace Shared.Common.Models
     /// The constraint makes TDerived the implementing type itself, so New returns that concrete
     /// type.
     /// </summary>
-    public interface IFactory<TSelf, TDerived>
-    where TDerived : IFactory<TSelf, TDerived>
+    public interface IFactory<TEntity, TDerived>
+    where TDerived : IFactory<TEntity, TDerived>
     {
-        static abstract TDerived New(TSelf self);
+        static abstract TDerived New(TEntity entity);
     }
 }

@@ -13,7 +13,7 @@ public class ProductUomModel : EntityModel<ProductUom>, IFactory<ProductUom, Pro
 
     private ProductUomModel(ProductUom entity) : base(entity) => PropertyChanged += MarkChanged;
 
-    public static ProductUomModel New(ProductUom self) => new(self);
+    public static ProductUomModel New(ProductUom entity) => new(entity);
 
     public UOM? UOM
     {
