@@ -1,4 +1,5 @@
 using Shared.Data.Entities;
+using Shared.Data.Filters;
 using Shared.Client.Wpf.ViewModels;
 
 namespace Shared.Client.Wpf.TerminalDialogs {
@@ -11,7 +12,7 @@ namespace Shared.Client.Wpf.TerminalDialogs {
         /// close, even when the dialog closes without a result.
         /// </summary>
         public Customer Result;
-        public CustomerSearchDialog(global::Shared.Data.Filters.CustomerFilter filter = null, string[] includes = null, bool showHasPendingOrdersFilter = false) {
+        public CustomerSearchDialog(CustomerFilter filter = null, string[] includes = null, bool showHasPendingOrdersFilter = false) {
             var vm = new CustomerSearchViewModel(filter, includes, showHasPendingOrdersFilter);
             this.DataContext = vm;
             // The view model is set as DataContext before InitializeComponent, so bindings resolve

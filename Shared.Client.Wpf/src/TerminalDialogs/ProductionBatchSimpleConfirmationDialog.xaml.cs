@@ -253,28 +253,28 @@ public partial class ProductionBatchSimpleConfirmationDialog : Shared.Wpf.Compon
 
             if (finishedProductDocumentLineAllocation != null)
             {
-                decimal EggQuantity = 1.0m;
+                decimal eggQuantity = 1.0m;
                 decimal packagingQuantity = 1.0m;
 
                 if (finishedProductDocumentLineAllocation.ProductPackaging != null)
                     packagingQuantity = finishedProductDocumentLineAllocation.ProductPackaging.Quantity;
 
                 if (finishedProductDocumentLine.BOM != null)
-                    EggQuantity = (decimal)finishedProductDocumentLine.BOM.FreshEggQuantity;
+                    eggQuantity = finishedProductDocumentLine.BOM.FreshEggQuantity;
 
                 // Eggs per packaging unit, each factor defaulting to 1, times the allocation
                 // Quantity. For example, BOM FreshEggQuantity 1 with packaging Quantity 30 and 2
                 // units produced gives 60.
-                decimal totalEggQuantity = EggQuantity * packagingQuantity * finishedProductDocumentLineAllocation.Quantity;
+                decimal totalEggQuantity = eggQuantity * packagingQuantity * finishedProductDocumentLineAllocation.Quantity;
 
-                var eggComponentItem = new FinishedProductItem
+                var finishedProductItem = new FinishedProductItem
                 {
                     Product = finishedProductDocumentLineAllocation.Product.GetEntity(),
                     ProductPackaging = finishedProductDocumentLineAllocation.ProductPackaging,
                     Quantity = finishedProductDocumentLineAllocation.Quantity,
                     EggQuantity = totalEggQuantity
                 };
-                FinishedProducts.Add(eggComponentItem);
+                FinishedProducts.Add(finishedProductItem);
             }
         }
 

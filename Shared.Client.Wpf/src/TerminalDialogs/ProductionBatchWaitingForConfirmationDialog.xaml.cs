@@ -91,15 +91,15 @@ namespace Shared.Client.Wpf.TerminalDialogs
 
         private async Task RefreshProductionBatchAsync()
         {
-            var predicates = new[]
+            var includes = new[]
             {
                 "ProductionRunSupplyBatches",
                 "ProductionRunSupplyBatches.ProductionRunSupply"
             };
 
-            var productionBatch = await _productionBatchService.FindByIdAsync(_productionBatchId, predicates);
+            var productionBatch = await _productionBatchService.FindByIdAsync(_productionBatchId, includes);
 
-            if (productionBatch is null) throw new Exception($"Lote de produção não encontrado.");
+            if (productionBatch is null) throw new Exception("Lote de produção não encontrado.");
 
             // Entity events may arrive off the UI thread, so the bound model and DialogResult are
             // set through the UI thread helper.
