@@ -93,10 +93,10 @@ namespace Shared.Client.Wpf.ViewModels
         }
         protected async Task RefreshData()
         {
-            var _documentTypes = await _documentTypeService.GetAllAsync();
+            var documentTypes = await _documentTypeService.GetAllAsync();
             // First throws when no type has code "EX". That exception ends in the catch of
             // InitializeAsync, which closes the window.
-            _exDocumentType = _documentTypes.First(t => t.Code == "EX");
+            _exDocumentType = documentTypes.First(t => t.Code == "EX");
         }
 
         /// <summary>

@@ -94,11 +94,11 @@ namespace Shared.Client.Wpf.ViewModels
         private async Task RefreshDataAsync()
         {
             // Product types load first because SupplierSearch builds its filter from them.
-            await RefreshDocumentTypes();
+            await RefreshProductTypes();
             await RefreshDocuments();
         }
 
-        private async Task RefreshDocumentTypes()
+        private async Task RefreshProductTypes()
         {
             _productTypes = await _productTypeService.GetAllAsync(null, false);
         }

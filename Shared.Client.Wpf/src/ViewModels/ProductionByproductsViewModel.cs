@@ -218,10 +218,10 @@ public partial class ProductionByproductsViewModel : ViewModelBase
         // Batches with an EndDateTime are dropped after loading, so the list only shows open
         // batches for the chosen date. The first ToList materialises the query before each batch
         // is wrapped in a ProductionBatchModel.
-        List<ProductionBatchModel> pbs;
+        List<ProductionBatchModel> productionBatches;
         try
         {
-            pbs = (await _productionBatchService.GetAllAsync(filter, includes))
+            productionBatches = (await _productionBatchService.GetAllAsync(filter, includes))
                 .Where(pb => pb.EndDateTime == null)
                 .ToList()
                 .Select(pb => new ProductionBatchModel(pb))
@@ -237,7 +237,7 @@ public partial class ProductionByproductsViewModel : ViewModelBase
 
         // Only batches that have supply batches contribute rows. A batch with none never appears
         // in the list and cannot be selected, edited or confirmed here.
-        var productionRunSupplyBatches = pbs.Where(pb => pb.ProductionRunSupplyBatches != null && pb.ProductionRunSupplyBatches.Any())
+        var productionRunSupplyBatches = productionBatches.Where(pb => pb.ProductionRunSupplyBatches != null && pb.ProductionRunSupplyBatches.Any())
             .SelectMany(pb => pb.ProductionRunSupplyBatches!);
 
         _uiThreadHelper.RunOnUIThread(() =>
@@ -295,9 +295,9 @@ public partial class ProductionByproductsViewModel : ViewModelBase
 
         // The dialog receives the entity behind the row. The list is reloaded only when the dialog
         // returns true, and a cancelled dialog leaves the rows as they are.
-        var itemModel = SelectedItem.GetEntity();
+        var productionRunSupplyBatch = SelectedItem.GetEntity();
 
-        var dialog = new Shared.Client.Wpf.TerminalDialogs.ProductionSupplyBatchConfirmationDialog(new ProductionSupplyBatchConfirmationViewModel(itemModel));
+        var dialog = new Shared.Client.Wpf.TerminalDialogs.ProductionSupplyBatchConfirmationDialog(new ProductionSupplyBatchConfirmationViewModel(productionRunSupplyBatch));
         var result = dialog.ShowDialog();
 
         if (result == true)

@@ -321,12 +321,12 @@ public partial class ProductionConfirmationViewModel : ViewModelBase
     {
         // Distinct compares ProductionBatch references. Rows of one batch count once only when
         // they share the same batch model instance.
-        var productionBatchesAwaitingConfirmation = Items
+        var productionBatches = Items
             .Select(r => r.ProductionBatch)
             .Distinct();
         var awaitingConfirmationCount = 0;
 
-        foreach (var pb in productionBatchesAwaitingConfirmation)
+        foreach (var pb in productionBatches)
         {
             if (pb.IsAwaitingFinishedProductsConfirmation)
                 awaitingConfirmationCount++;
@@ -382,7 +382,7 @@ public partial class ProductionConfirmationViewModel : ViewModelBase
             // This increments the reported quantity, which is separate from the produced Quantity
             // that IncrementProduction raises. The product is found by grader Id plus packaging
             // GTIN, so a missing packaging throws and ends up in the catch below.
-            var updatedPRP = await _productionRunService
+            var updatedProductionRun = await _productionRunService
                 .IncrementProductionRunProductReportedQuantityByEggGraderIdAsync(
                     productionRun.EggGrader!.Id!.Value,
                     SelectedItem.ProductionRunProduct.ProductPackaging!.GTIN!);
@@ -390,7 +390,7 @@ public partial class ProductionConfirmationViewModel : ViewModelBase
             // The raised event triggers the ProductionRun handler registered in the constructor,
             // which reloads the list.
             await _entityEventStore
-                .Raise(new EntityUpdatedEvent<ProductionRun>(updatedPRP));
+                .Raise(new EntityUpdatedEvent<ProductionRun>(updatedProductionRun));
         }
         catch (Exception ex)
         {
@@ -436,13 +436,13 @@ public partial class ProductionConfirmationViewModel : ViewModelBase
         if (productionRun.EggGrader is null)
             return;
         // isManual is passed through to the service. Only ManualConfirm passes true.
-        var updatedPRP = await _productionRunService.IncrementProductionRunProductQuantityByEggGraderIdAsync(
+        var updatedProductionRun = await _productionRunService.IncrementProductionRunProductQuantityByEggGraderIdAsync(
             productionRun.EggGrader!.Id!.Value,
             SelectedItem.ProductionRunProduct.ProductPackaging!.GTIN!,
             isManual);
 
         await _entityEventStore
-            .Raise(new EntityUpdatedEvent<ProductionRun>(updatedPRP));
+            .Raise(new EntityUpdatedEvent<ProductionRun>(updatedProductionRun));
     }
 
     [RelayCommand(CanExecute = nameof(CanIncrementProduction))]
@@ -662,7 +662,7 @@ public partial class ProductionConfirmationViewModel : ViewModelBase
 
         // The label quantity is the eggs per unit times the units per packaging. For example, 6
         // eggs × 10 per pack = 60. With no packaging, the per-unit figure is used alone.
-        var eggQuantity = (decimal)productionRunProduct.BOM.FreshEggQuantity;
+        var eggQuantity = productionRunProduct.BOM.FreshEggQuantity;
         if (productionRunProduct.ProductPackaging is not null)
             eggQuantity *= productionRunProduct.ProductPackaging.Quantity;
 
@@ -732,7 +732,7 @@ public partial class ProductionConfirmationViewModel : ViewModelBase
 
         // This repeats the quantity rule in PrintCurrentProductLabel (eggs per unit × packaging
         // quantity), so the two must be changed together.
-        var eggQuantity = (decimal)productionRunProduct.BOM.FreshEggQuantity;
+        var eggQuantity = productionRunProduct.BOM.FreshEggQuantity;
         if (productionRunProduct.ProductPackaging is not null)
             eggQuantity *= productionRunProduct.ProductPackaging.Quantity;
 

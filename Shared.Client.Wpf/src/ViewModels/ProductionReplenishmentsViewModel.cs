@@ -89,10 +89,10 @@ namespace Shared.Client.Wpf.ViewModels
     private readonly IEntityEventStore _entityEventStore;
     private readonly IUIThreadHelper _uiThreadHelper;
 
-    private Shared.Data.Entities.Terminal _terminal;
-    private Shared.Data.Entities.Location _terminalBuilding;
-    private Shared.Data.Entities.Series _terminalSeries;
-    private Shared.Data.Entities.EggGrader _eggGrader;
+    private Terminal _terminal;
+    private Location _terminalBuilding;
+    private Series _terminalSeries;
+    private EggGrader _eggGrader;
     private readonly RateLimitedFunc<Task> _refreshReplenishmentsDebounced;
     private EggGraderModel _eggGraderModel;
 
@@ -391,7 +391,7 @@ namespace Shared.Client.Wpf.ViewModels
       var inventoryFilter = new InventoryFilter
       {
         ProductId = SelectedReplenishment.Parent.Product.Id,
-        ExcludedLocationIds = new List<Guid>(1) { ProductionRunModel.OriginLocationId.Value },
+        ExcludedLocationIds = [ProductionRunModel.OriginLocationId.Value],
         BuildingId = ProductionRunModel.OriginLocation.ParentId
       };
 
@@ -721,7 +721,7 @@ namespace Shared.Client.Wpf.ViewModels
         if (productionBatchForStock == null)
         {
           _toastManager.ShowError(
-            $"Não existe lote de produção ativo deste Modo de Produção",
+            "Não existe lote de produção ativo deste Modo de Produção",
             "Erro",
             "WindowArea");
           return false;

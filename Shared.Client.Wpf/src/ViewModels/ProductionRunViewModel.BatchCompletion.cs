@@ -86,12 +86,12 @@ public partial class ProductionRunViewModel : ViewModelBase, ITextInputHandler
                 // batch.
                 foreach (var row in ProductionRunModel.ProductionRunProducts)
                 {
-                    var document = new ProductionRunProductBatch()
+                    var productionRunProductBatch = new ProductionRunProductBatch()
                     {
                         ProductionRunProduct = row.GetEntity(),
                         ProductionBatch = productionBatch
                     };
-                    row.ProductionRunProductBatches.Add(new ProductionRunProductBatchModel(document, row, new ProductionBatchModel(productionBatch)));
+                    row.ProductionRunProductBatches.Add(new ProductionRunProductBatchModel(productionRunProductBatch, row, new ProductionBatchModel(productionBatch)));
                 }
             }
 

@@ -153,10 +153,10 @@ namespace Shared.Client.Wpf.ViewModels
 
             EggGraderSettings eggGraderSettings = new(this.EggGrader);
 
-            var setupReportSettingsMsg = Messages.ShowDialogRequestMessage(eggGraderSettings, "Egg Grader Settings");
-            this.MessengerService.Send(setupReportSettingsMsg);
+            var eggGraderSettingsMsg = Messages.ShowDialogRequestMessage(eggGraderSettings, "Egg Grader Settings");
+            this.MessengerService.Send(eggGraderSettingsMsg);
 
-            if (setupReportSettingsMsg.Response == false)
+            if (eggGraderSettingsMsg.Response == false)
             {
                 return;
             }
@@ -436,12 +436,12 @@ namespace Shared.Client.Wpf.ViewModels
 
             this.MessengerService.Window = RoutedEventHelper.GetLoadedInstance<Window>();
 
-            ProductionCountEdit productionDowntimeCountEdit = new(this.SelectedProductionRunProduct);
+            ProductionCountEdit productionCountEdit = new(this.SelectedProductionRunProduct);
 
-            var eMsg = Messages.ShowDialogRequestMessage(productionDowntimeCountEdit, "Edit production count");
-            this.MessengerService.Send(eMsg);
+            var productionCountEditMsg = Messages.ShowDialogRequestMessage(productionCountEdit, "Edit production count");
+            this.MessengerService.Send(productionCountEditMsg);
 
-            if (eMsg.Response == false)
+            if (productionCountEditMsg.Response == false)
             {
                 return;
             }
@@ -457,7 +457,7 @@ namespace Shared.Client.Wpf.ViewModels
                 return;
             }
 
-            DbQueryResult aliveResult = await this.ProductionRunService.UpdateAliveTimeAsync(SelectedProductionRunProduct.Id, (ulong) productionDowntimeCountEdit.AliveTime);
+            DbQueryResult aliveResult = await this.ProductionRunService.UpdateAliveTimeAsync(SelectedProductionRunProduct.Id, (ulong) productionCountEdit.AliveTime);
 
             if (aliveResult.IsSuccess is false)
             {
@@ -500,7 +500,7 @@ namespace Shared.Client.Wpf.ViewModels
                         return null;
                     }
 
-                    return int.TryParse(incrementalNumber, out int result2) ? result2 : null;
+                    return int.TryParse(incrementalNumber, out int parsed) ? parsed : null;
                 }
 
                 // Max over nullable ints skips nulls and returns null for an empty sequence. A
@@ -561,12 +561,12 @@ namespace Shared.Client.Wpf.ViewModels
                     Settings = ApplicationServices.Settings
                 };
 
-                TransportUnitsPackagingService packaginService = new(services, reportDto);
+                TransportUnitsPackagingService packagingService = new(services, reportDto);
 
                 // The label goes to the printer named in the application settings.
                 BaseReportOptions reportOptions = new(name, "TransportUnitsPackaging", new() { reportDto }, requestedPrinter: ApplicationServices.Settings.PackagingLabelPrinter);
 
-                await packaginService.GenerateAndPrintPackagingLabelImageAsync(ProductionRunModel.Id, reportOptions);
+                await packagingService.GenerateAndPrintPackagingLabelImageAsync(ProductionRunModel.Id, reportOptions);
             }
             finally
             {

@@ -454,11 +454,11 @@ public partial class ProductionRunViewModel : ViewModelBase, ITextInputHandler
         // asks, so stock always goes back to that origin.
         for (int i = stockHistory.Count - 1; i >= 0; i--)
         {
-            var mn = stockHistory[i];
-            if (mn.Direction == StockMovementDirection.In &&
-                mn.Location.Id != stockLevel.Location.Id)
+            var historyMovement = stockHistory[i];
+            if (historyMovement.Direction == StockMovementDirection.In &&
+                historyMovement.Location.Id != stockLevel.Location.Id)
             {
-                movement = mn;
+                movement = historyMovement;
                 break;
             }
         }

@@ -88,7 +88,7 @@ public partial class ProductionRunViewModel : ViewModelBase, ITextInputHandler
         // leave that one out, so its own lanes stay available to it.
         var usedLaneProductIds = ProductionRunModel.ActiveProductionRunProducts.Select(p => p.Product.Id!.Value).Distinct().ToList();
         // Best-before is offered as the first supply's lay date plus 28 days.
-        var batchBestBeforeUtc = firstProductionRunSupply.LayDate.Value.AddDays(28);
+        var batchBestBefore = firstProductionRunSupply.LayDate.Value.AddDays(28);
         
         var productionRunProducts = ProductionRunModel.ActiveProductionRunProducts.ToList();
         
@@ -103,7 +103,7 @@ public partial class ProductionRunViewModel : ViewModelBase, ITextInputHandler
             usedLaneIds,
             usedLaneProductIds,
             productionRunProduct,
-            batchBestBeforeUtc
+            batchBestBefore
         );
 
         var dialogResult = productionProductDetailDialog.ShowDialog() == true;
@@ -205,8 +205,6 @@ public partial class ProductionRunViewModel : ViewModelBase, ITextInputHandler
         if (currentProductionBatch == null)
             return;
 
-        var firstLane = SelectedProductionRunProduct.Lanes.First();
-
         var printPackagingLabelDialog = new PrintPackagingLabelDialog(
             SelectedProductionRunProduct.GetEntity()
         );
@@ -219,7 +217,7 @@ public partial class ProductionRunViewModel : ViewModelBase, ITextInputHandler
         
         // Label quantity is the BOM fresh egg quantity, times the packaging quantity when
         // packaging is set. Example: 6 eggs in a packaging of 30 gives 180.
-        var quantity = (decimal)SelectedProductionRunProduct.BOM.FreshEggQuantity;
+        var quantity = SelectedProductionRunProduct.BOM.FreshEggQuantity;
         if (SelectedProductionRunProduct.ProductPackaging is not null)
             quantity *= SelectedProductionRunProduct.ProductPackaging.Quantity;    
         

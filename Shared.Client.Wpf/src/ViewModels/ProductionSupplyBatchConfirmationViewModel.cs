@@ -57,8 +57,8 @@ public partial class ProductionSupplyBatchConfirmationViewModel : ObservableObje
             }
 
             // The batch's own production system takes precedence; the supply's is the fallback.
-            var mode = productionRunSupplyBatch.ProductionBatch?.EggProductionSystem ?? productionRunSupplyBatch.ProductionRunSupply?.EggProductionSystem;
-            if (mode == null)
+            var eggProductionSystem = productionRunSupplyBatch.ProductionBatch?.EggProductionSystem ?? productionRunSupplyBatch.ProductionRunSupply?.EggProductionSystem;
+            if (eggProductionSystem == null)
             {
                 _messageDialogManager.ShowError("Erro interno: Não foi possivel obter o Modo de Produção", "");
                 RequestClose?.Invoke(false);
@@ -67,7 +67,7 @@ public partial class ProductionSupplyBatchConfirmationViewModel : ObservableObje
 
             // Assumes the production system has an Id; a missing one throws here and is caught
             // below.
-            var rawEggProducts = await _productService.GetRawEggProductsWithDefectAsync(mode.Id!.Value, ProductUtil.MinimalIncludes);
+            var rawEggProducts = await _productService.GetRawEggProductsWithDefectAsync(eggProductionSystem.Id!.Value, ProductUtil.MinimalIncludes);
             
             // Matched by the exact defect code; if several products share it, the first returned
             // wins.

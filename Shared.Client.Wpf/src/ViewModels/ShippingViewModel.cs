@@ -83,7 +83,7 @@ namespace Shared.Client.Wpf.ViewModels
             IProductService productService,
             ISeriesService seriesService,
             Managers.SessionManager sessionManager,
-            ICustomerService supplierService,
+            ICustomerService customerService,
             ITerminalService terminalService,
             IUOMService uomService,
             IUIThreadHelper uiThreadHelper
@@ -99,7 +99,7 @@ namespace Shared.Client.Wpf.ViewModels
             _messageDialogManager = messageDialogManager;
             _seriesService = seriesService;
             _sessionManager = sessionManager;
-            _customerService = supplierService;
+            _customerService = customerService;
             _terminalService = terminalService;
             _uomService = uomService;
             _uiThreadHelper = uiThreadHelper;
@@ -265,12 +265,12 @@ namespace Shared.Client.Wpf.ViewModels
         [RelayCommand]
         private async Task ShowDocumentECSearchDialog()
         {
-            var supplierDialog = new Client.Wpf.TerminalDialogs.DocumentECSearchDialog();
+            var dialog = new Client.Wpf.TerminalDialogs.DocumentECSearchDialog();
 
-            if (supplierDialog.ShowDialog() == true && supplierDialog.Result is not null)
+            if (dialog.ShowDialog() == true && dialog.Result is not null)
             { 
                 // Get Document with all includes
-                var originDocument = await _documentService.FindByIdAsync(supplierDialog.Result.Id!.Value, DocumentEXIncludes);
+                var originDocument = await _documentService.FindByIdAsync(dialog.Result.Id!.Value, DocumentEXIncludes);
 
                 // Get the EX document type
                 var documentTypeEX = (await _documentTypeService.GetAllAsync()).First(d => d.Code == "EX");
@@ -282,10 +282,10 @@ namespace Shared.Client.Wpf.ViewModels
                     Series = _terminalSeries,
                     Date = DateTime.Today,
 
-                    Customer = supplierDialog.Result.Customer,
-                    DeliveryCustomerAddress = supplierDialog.Result.DeliveryCustomerAddress,
+                    Customer = dialog.Result.Customer,
+                    DeliveryCustomerAddress = dialog.Result.DeliveryCustomerAddress,
 
-                    CustomerDocumentReference = supplierDialog.Result.CustomerDocumentReference,
+                    CustomerDocumentReference = dialog.Result.CustomerDocumentReference,
                     DocumentLines = originDocument?.DocumentLines?.Select(dl => 
                     {
                         // Origin lines are changed in place and reused as the new document's
@@ -320,9 +320,9 @@ namespace Shared.Client.Wpf.ViewModels
 
         protected Document? ShowDocumentDetailDialog(Document? document = null)
         {
-            var supplierDialog = new Client.Wpf.TerminalDialogs.DocumentEXDetailDialog(document?.Id, document);
+            var dialog = new Client.Wpf.TerminalDialogs.DocumentEXDetailDialog(document?.Id, document);
 
-            if (supplierDialog.ShowDialog() != true)
+            if (dialog.ShowDialog() != true)
             {
                 return null;
             }
