@@ -33,8 +33,8 @@ public class ImportExportTests : IDisposable
     {
         using var workbook = new XLWorkbook(new MemoryStream((await _db.Get<ExportService>().ExportTemplateToXlsxAsync<TradeLot>())!));
         var sheet = workbook.Worksheet(1);
-        var code = sheet.Row(1).CellsUsed().Single(c => c.GetString() == "Code").Address.ColumnNumber;
-        sheet.Cell(2, code).Value = "TL-1";
+        var codeColumn = sheet.Row(1).CellsUsed().Single(c => c.GetString() == "Code").Address.ColumnNumber;
+        sheet.Cell(2, codeColumn).Value = "TL-1";
         var withRow = new MemoryStream();
         workbook.SaveAs(withRow);
         sheet.Cell(1, 30).Value = "Cor";

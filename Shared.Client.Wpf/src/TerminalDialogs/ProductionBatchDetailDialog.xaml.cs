@@ -59,7 +59,7 @@ public partial class ProductionBatchDetailDialog : Shared.Wpf.Components.Termina
             }
 
             ProductionBatchModel = new ProductionBatchModel(productionBatch);
-            await LoadProductionBatchAsync((Guid)productionBatch.ProductionBatchDocument.Id!);
+            await LoadProductionBatchDocumentAsync((Guid)productionBatch.ProductionBatchDocument.Id!);
         }
         catch (Exception ex) {
             _messageDialogManager.Show(
@@ -74,7 +74,7 @@ public partial class ProductionBatchDetailDialog : Shared.Wpf.Components.Termina
         }
     }
 
-    private async Task LoadProductionBatchAsync(Guid documentId) {
+    private async Task LoadProductionBatchDocumentAsync(Guid documentId) {
 
         // A missing document takes the same error-and-close path.
         Document document = await _documentService.FindByIdAsync(documentId, DocumentUtil.DocumentLPIncludes)
